@@ -484,6 +484,9 @@ public class HDK_AIZombieStateMachine : HDK_AIStateMachine
         // Example: rate 0.1, speed 2 gives 0.1 / 100 * 8 = 0.008 per second. The result is clamped
         // at 0.
         _satisfaction = Mathf.Max(0, _satisfaction - (_depletionRate * Time.deltaTime / 100 * Mathf.Pow(_speed, 3)));
+
+        distance = Vector3.Distance(Player.transform.position, transform.position);
+        UpdateDamageCanvas();
     }
 
     // Updates the animator damage values separately from the initial

@@ -1,0 +1,9 @@
+namespace Example
+{
+    public static class Program
+    {
+        public static void Main()
+        {
+        }
+    }
+}
