@@ -192,35 +192,51 @@ namespace UnityEngine.AI
             var position = NavPosition;
             var toGoal = m_Goal - position;
             var step = speed * deltaTime;
-            var move = toGoal.magnitude <= step ? toGoal : toGoal.normalized * step;
-            if (toGoal.magnitude <= step) m_HasPath = false;
+            bool arrives = toGoal.magnitude <= step;
+            var move = arrives ? toGoal : toGoal.normalized * step;
+
+            // The agent stops where its step passes a link's start and takes the link there.
+            var link = FindLink(links, position, move, out float t);
+            if (link != null)
+            {
+                move *= t;
+                arrives = false;
+            }
 
             transform.position += move;
             var flat = new Vector3(move.x, 0f, move.z);
             if (updateRotation && flat.sqrMagnitude > 1e-10f) transform.rotation = Quaternion.LookRotation(flat.normalized);
+            if (arrives) m_HasPath = false;
+            if (link == null) return;
 
-            TryEnterLink(links);
+            m_OnLink = true;
+            m_LinkData = new OffMeshLinkData { offMeshLink = link, startPos = link.startTransform.position, endPos = link.endTransform.position, valid = true };
+            if (autoTraverseOffMeshLink) CompleteOffMeshLink();
         }
 
-        // A link is taken when its start is within reach and its end lies nearer the goal than its start.
-        private void TryEnterLink(OffMeshLink[] links)
+        // The first link whose start comes within reach (horizontally) of the step from position by move, and whose
+        // end lies nearer the goal than its start; t is the fraction of the step to the point nearest the start.
+        private OffMeshLink FindLink(OffMeshLink[] links, Vector3 position, Vector3 move, out float t)
         {
-            if (!m_HasPath) return;
-            var position = NavPosition;
+            OffMeshLink found = null;
+            t = 1f;
+            float dd = move.x * move.x + move.z * move.z;
             foreach (var link in links)
             {
                 if (link == null || !link.isActiveAndEnabled || ReferenceEquals(link, m_LastLink)) continue;
                 if (link.startTransform == null || link.endTransform == null) continue;
                 var start = link.startTransform.position;
                 var end = link.endTransform.position;
-                if (HorizontalDistance(position, start) > LINK_REACH) continue;
                 if (Vector3.Distance(end, m_Goal) >= Vector3.Distance(start, m_Goal)) continue;
 
-                m_OnLink = true;
-                m_LinkData = new OffMeshLinkData { offMeshLink = link, startPos = start, endPos = end, valid = true };
-                if (autoTraverseOffMeshLink) CompleteOffMeshLink();
-                return;
+                float wx = start.x - position.x, wz = start.z - position.z;
+                float tl = dd > 1e-12f ? Mathf.Clamp((wx * move.x + wz * move.z) / dd, 0f, 1f) : 0f;
+                float ex = wx - move.x * tl, ez = wz - move.z * tl;
+                if (Mathf.Sqrt(ex * ex + ez * ez) > LINK_REACH || (found != null && tl >= t)) continue;
+                found = link;
+                t = tl;
             }
+            return found;
         }
 
         private static float HorizontalDistance(Vector3 a, Vector3 b)

@@ -178,9 +178,6 @@ namespace Game.Gameplay
             {
                 CharacterController.height = m_StandingHeight;
                 SetMovementSpeed(this.GameplayDirector.GameSettings.Player.WalkSpeed);
-                // After the walk speed is set, the input controller's speed is doubled on
-                // standing.
-                this.GameplayDirector.Scene.InputController.MovementSpeed *= 2f;
 
                 crouchModelPosition.y -= m_CrouchModelOffset;
                 m_FPVModel.transform.position = crouchModelPosition;
@@ -270,8 +267,8 @@ namespace Game.Gameplay
         {
             base.ResetAgent();
 
-            // Revive runs only for negative health; health of exactly zero is left as it is.
-            if (PlayerHealth.Health < 0f)
+            // A player killed to zero or below is revived.
+            if (PlayerHealth.Health <= 0f)
                 PlayerHealth.Revive();
 
             SetActive(true);

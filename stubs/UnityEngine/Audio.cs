@@ -1,0 +1,78 @@
+// Stand-in for the Unity engine: AudioClip and AudioSource (timed playback, plus a record of what was played).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class AudioClip : Object
+    {
+        private AudioClip() { }
+
+        public float length { get; private set; }
+        public int samples { get; private set; }
+        public int channels { get; private set; }
+        public int frequency { get; private set; }
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            return new AudioClip
+            {
+                name = name,
+                samples = lengthSamples,
+                channels = channels,
+                frequency = frequency,
+                length = frequency > 0 ? (float)lengthSamples / frequency : 0f,
+            };
+        }
+    }
+
+    public class AudioSource : Behaviour
+    {
+        private bool m_Playing;
+        private double m_StartTime;
+        private double m_OneShotEnd = double.NegativeInfinity;
+
+        public AudioClip clip { get; set; }
+        public bool loop { get; set; }
+        public float volume { get; set; } = 1f;
+
+        // stand-in: every clip handed to Play, PlayOneShot or PlayDelayed, in order.
+        public List<AudioClip> Played { get; } = new List<AudioClip>();
+
+        public bool isPlaying
+        {
+            get
+            {
+                double now = Time.s_Time;
+                if (now < m_OneShotEnd) return true;
+                if (!m_Playing || clip == null || now < m_StartTime) return false;
+                return loop || now < m_StartTime + clip.length;
+            }
+        }
+
+        public void Play() => PlayDelayed(0f);
+
+        public void PlayDelayed(float delay)
+        {
+            if (clip == null) return;
+            Played.Add(clip);
+            m_Playing = true;
+            m_StartTime = Time.s_Time + delay;
+        }
+
+        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
+
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            if (clip == null) return;
+            Played.Add(clip);
+            double end = Time.s_Time + clip.length;
+            if (end > m_OneShotEnd) m_OneShotEnd = end;
+        }
+
+        public void Stop()
+        {
+            m_Playing = false;
+            m_OneShotEnd = double.NegativeInfinity;
+        }
+    }
+}
