@@ -155,6 +155,8 @@ namespace UnityEngine
             Time.deltaTime = 0f;
             Time.frameCount = 0;
             Input.ResetAxes();
+            Physics.Clear();
+            UnityEngine.AI.NavMesh.Clear();
             Gizmos.color = Color.white;
             Gizmos.matrix = Matrix4x4.identity;
         }
