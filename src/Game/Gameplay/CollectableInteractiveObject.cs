@@ -33,9 +33,9 @@ namespace Game.Gameplay
 
         protected override bool OnInteract(Agent agent)
         {
-            // Only the player can carry items.
+            // Only the player can carry items, and not while hidden.
             var player = agent as Player;
-            if (player == null) return false;
+            if (player == null || player.IsHidden) return false;
 
             player.TakeItem(this);
             return true;
