@@ -33,7 +33,10 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
-        public float volume { get; set; } = 1f;
+        private float m_Volume = 1f;
+
+        /// <summary>Kept within 0..1, as Unity does.</summary>
+        public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
 
         // stand-in: every clip handed to Play, PlayOneShot or PlayDelayed, in order.
         public List<AudioClip> Played { get; } = new List<AudioClip>();
