@@ -87,6 +87,8 @@ namespace Example
         private void BuildPlayer()
         {
             var player = Create("Player", Vector3.zero, null, "Player");
+            // The player's own layer, off Default, so the headroom ray up from its feet does not hit its own controller.
+            player.layer = 9;
             var controller = player.AddComponent<CharacterController>();
             controller.height = 1.8f;
             controller.radius = 0.3f;
