@@ -20,7 +20,6 @@ namespace Game.Gameplay
             var trap = m_FreeTraps[0];
             m_FreeTraps.RemoveAt(0);
 
-            trap.Initialize(GameplayDirector);
             trap.transform.position = position;
             trap.Spawn();
 
@@ -34,6 +33,8 @@ namespace Game.Gameplay
             foreach (var trap in FindObjectsOfType<Trap>())
             {
                 ((ICacheableObject)trap).ReturnToCache = ReturnToCache;
+                // Initialized while still active, so the trap finds its animator.
+                trap.Initialize(director);
                 trap.SetActive(false);
                 m_FreeTraps.Add(trap);
             }
