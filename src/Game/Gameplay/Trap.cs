@@ -185,10 +185,12 @@ namespace Game.Gameplay
 			if (!collider.CompareTag( "Player" ))
 				return;
 
-			m_Player = collider.GetComponentInParent<Player>();
+			var player = collider.GetComponentInParent<Player>();
 			// A hidden player passes through without triggering, and the trap stays armed.
-			if (m_Player.IsHidden)
+			if (player.IsHidden)
 				return;
+
+			m_Player = player;
 
 			PlayAnimation();
 			Messages.Send( MessageID.Trap.Triggered, this );
