@@ -20,12 +20,10 @@ namespace Game.Gameplay
         {
             base.OnTriggerEnter(other);
 
-            // Cleared on any collider's entry, so a non-player entering while the player is inside
-            // lets the enter be reported again.
-            m_IsEnterReported = false;
-            
             if (!other.CompareTag("Player")) return;
 
+            // Cleared only on the player's entry, so each visit reports its enter once.
+            m_IsEnterReported = false;
             IsPlayerInside = true;
             
             if (IsBLockedByInteraction()) return;
