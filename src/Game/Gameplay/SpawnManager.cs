@@ -43,11 +43,12 @@ namespace Game.Gameplay
         }
 
         /// <summary>
-        /// Spawns a free NPC of the point's type there; null when none is free.
+        /// Spawns a free NPC of the point's type there (one not spawned, or done with its script, so a
+        /// scare can play again); null when none is free.
         /// </summary>
         public NPC SpawnNPC(NPCSpawnPoint spawnPoint)
         {
-            var npc = m_NPCs.Find(obj => obj.Type == spawnPoint.Type && !obj.IsSpawnedAndReady);
+            var npc = m_NPCs.Find(obj => obj.Type == spawnPoint.Type && !(obj.IsSpawnedAndReady && obj.IsScriptRunning));
             if (npc == null) return null;
 
             npc.Initialize(GameplayDirector);
