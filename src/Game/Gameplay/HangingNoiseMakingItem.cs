@@ -3,8 +3,7 @@ using UnityEngine;
 namespace Game.Gameplay
 {
     /// <summary>
-    /// A hanging item that rattles when the player walks into it or a scare swings it; the noise
-    /// draws the enemy to it.
+    /// A hanging item that rattles when a scare swings it; the noise draws the enemy to it.
     /// </summary>
     public class HangingNoiseMakingItem : BaseBehaviour, IAttractivePoint
     {
@@ -29,12 +28,5 @@ namespace Game.Gameplay
         }
 
         #endregion
-
-        private void OnTriggerEnter(Collider other)
-        {
-            if (!other.CompareTag("Player")) return;
-
-            ForceActivation(other);
-        }
     }
 }
