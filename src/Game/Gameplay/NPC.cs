@@ -211,9 +211,9 @@ namespace Game.Gameplay
             Animator.SetIKPositionWeight(AvatarIKGoal.LeftHand, 1f);
             Animator.SetIKPositionWeight(AvatarIKGoal.RightHand, 1f);
 
-            // Both hands aim at one point half a unit forward along world Z, not the character's
-            // facing, and half a unit up. At (0,0,0) that point is (0,0.5,0.5).
-            var handPosition = Position + Vector3.forward * 0.5f + Vector3.up * 0.5f;
+            // Both hands aim at one point half a unit ahead along the character's facing and half
+            // a unit up.
+            var handPosition = Position + transform.forward * 0.5f + Vector3.up * 0.5f;
             Animator.SetIKPosition(AvatarIKGoal.LeftHand, handPosition);
             Animator.SetIKPosition(AvatarIKGoal.RightHand, handPosition);
         }
