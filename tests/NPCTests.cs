@@ -28,7 +28,8 @@ namespace Game.Tests
             var hips = Bone<Bodypart>("Hips", Vector3.up, go.transform).transform;
             Set(Bone<SeparableBodypart>("Head", V(0, 0.5, 0), hips).gameObject.AddComponent<DragPoint>(), "m_Type", Head);
             Set(Bone<DragPoint>("LeftHand", V(-0.3, 0.4, 0), hips), "m_Type", LeftHand);
-            Set(go.AddComponent<AIScriptCommandManager>(), "m_Commands", commands);
+            // Without commands of its own, a script that never ends keeps the NPC taken once spawned.
+            Set(go.AddComponent<AIScriptCommandManager>(), "m_Commands", commands.Length > 0 ? commands : new[] { new Cmd { Duration = -1 } });
             return Set(Set(Set(go.AddComponent<NPC>(), "m_NPCType", type), "m_LoopSound", Clip("loop")), "m_DeathSounds", Sounds("npcDeath"));
         }
 
