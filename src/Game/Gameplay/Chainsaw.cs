@@ -89,11 +89,12 @@ namespace Game.Gameplay
         }
 
         /// <summary>
-        /// Waits one second, waits for the owner to be alive, loops Running while alive, then plays
-        /// Stop and halts the source once that clip has ended.
+        /// Plays Start and waits one second, waits for the owner to be alive, loops Running while
+        /// alive, then plays Stop and halts the source once that clip has ended.
         /// </summary>
         private IEnumerator Sounds_Coroutine()
         {
+            PlaySound(m_Sounds.Start);
             yield return new WaitForSeconds(1f);
 
             while (!Owner.IsAlive) yield return null;
