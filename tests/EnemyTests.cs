@@ -280,7 +280,7 @@ namespace Game.Tests
             AITargetType Seen()
             {
                 Z.VisualThreat.Clear();
-                Z.CheckIsPlayerInAutoDetectRange(1);
+                Z.CheckIsPlayerInAutoDetectRange(~0);
                 return Z.VisualThreat.type;
             }
             Assert.Equal(AITargetType.None, Seen());
