@@ -15,12 +15,10 @@ namespace UnityEngine
     {
         public string name { get; set; }
         public AnimatorControllerParameterType type { get; set; }
-        public int nameHash => Animator.StringToHash(name);
     }
 
     public struct AnimatorStateInfo
     {
-        public int fullPathHash { get; internal set; }
         public float normalizedTime { get; internal set; }
     }
 
@@ -97,8 +95,6 @@ namespace UnityEngine
         public int GetInteger(int id) => Get<int>(id);
         public void SetTrigger(string name) => m_Values[StringToHash(name)] = true;
         public void SetTrigger(int id) => m_Values[id] = true;
-        public void ResetTrigger(string name) => m_Values[StringToHash(name)] = false;
-        public void ResetTrigger(int id) => m_Values[id] = false;
 
         // stand-in: whether a trigger is set (nothing consumes triggers here).
         public bool GetTrigger(string name) => Get<bool>(StringToHash(name));
@@ -123,7 +119,6 @@ namespace UnityEngine
 
         // stand-in: what the IK pass was given, for tests to observe.
         public Vector3 GetIKPosition(AvatarIKGoal goal) => m_IKPositions.TryGetValue(goal, out var p) ? p : Vector3.zero;
-        public float GetIKPositionWeight(AvatarIKGoal goal) => m_IKWeights.TryGetValue(goal, out var w) ? w : 0f;
 
         public T[] GetBehaviours<T>() where T : StateMachineBehaviour
         {

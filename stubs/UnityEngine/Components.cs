@@ -135,7 +135,6 @@ namespace UnityEngine
             Engine.StopCoroutine(this, routine);
         }
 
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class ScriptableObject : Object
@@ -220,7 +219,6 @@ namespace UnityEngine
             return found;
         }
 
-        internal static bool Has(object target, string name, bool hasArg = false) => Find(target.GetType(), name, hasArg) != null;
 
         internal static bool Invoke(object target, string name) => Invoke(target, name, null, false);
 

@@ -1,10 +1,9 @@
 // Stand-in for the Unity engine: Transform, a real parent/child hierarchy with local and world space.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> m_Children = new List<Transform>();
         private Transform m_Parent;
@@ -19,10 +18,6 @@ namespace UnityEngine
             set { SetParent(value, true); }
         }
 
-        public Transform root => m_Parent == null ? this : m_Parent.root;
-        public int childCount => m_Children.Count;
-        public Transform GetChild(int index) => m_Children[index];
-        public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
 
         public Vector3 position
         {
@@ -60,8 +55,6 @@ namespace UnityEngine
             return Vector3.Scale(Quaternion.Inverse(localRotation) * (p - localPosition), Reciprocal(localScale));
         }
 
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
         public bool IsChildOf(Transform parent)
         {
