@@ -65,6 +65,9 @@ namespace Example
 
             BuildPlayer();
             BuildEnemy();
+            // The ground the zombie's get-up ray finds under its ragdoll.
+            Add<BoxCollider>("Floor", new Vector3(0f, -0.5f, 0f)).size = new Vector3(60f, 1f, 60f);
+            Set(Zombie, "_geometryLayers", (LayerMask)1);
 
             var sceneObject = Create("Scene", Vector3.zero);
             Input = Set(sceneObject.AddComponent<InputController>(), "m_Character", Player.GetComponent<CharacterController>());
@@ -98,13 +101,16 @@ namespace Example
             player.AddComponent<PlayerAnimationComponent>();
             player.AddComponent<HDK_DigitalCamera>();
             player.AddComponent<InteractiveObjectSensor>();
+            // What the zombie's melee trigger reacts to.
+            player.AddComponent<HDK_MeleeZoneTrigger>();
 
             var cameraHolder = Add<HDK_MouseLook>("CameraHolder", new Vector3(0f, 1.6f, 0f), player.transform).transform;
             var camera = Add<Camera>("Camera", Vector3.zero, cameraHolder);
             camera.gameObject.AddComponent<Animator>().AddParameter("shake", AnimatorControllerParameterType.Bool);
             var weapons = Add<HDK_WeaponsManager>("Weapons", Vector3.zero, camera.transform);
             weapons.gameObject.AddComponent<AudioSource>();
-            Gun = Add<HDK_FireWeapon>("Gun", Vector3.zero, weapons.transform).gameObject;
+            // The gun hits neither the player's layer (9) nor the enemy's root capsule layer (10), so its shots reach the bones.
+            Gun = Set(Add<HDK_FireWeapon>("Gun", Vector3.zero, weapons.transform), "_hitLayers", (LayerMask)~(1 << 9 | 1 << 10)).gameObject;
 
             Player = player.AddComponent<Player>();
             Set(Player, "m_ItemHolder", Create("ItemHolder", new Vector3(0.3f, -0.3f, 0.5f), camera.transform).transform);
@@ -117,6 +123,7 @@ namespace Example
         private void BuildEnemy()
         {
             var enemy = Create("Enemy", EnemySpawns[0].Position);
+            enemy.layer = 10;
             var animator = enemy.AddComponent<Animator>();
             foreach (var name in new[] { "Speed" }) animator.AddParameter(name, AnimatorControllerParameterType.Float);
             foreach (var name in new[] { "Seeking", "Attack", "HitType", "Lower Body Damage", "Upper Body Damage", "State", "Taunt" }) animator.AddParameter(name, AnimatorControllerParameterType.Int);
@@ -125,6 +132,11 @@ namespace Example
             enemy.AddComponent<NavMeshAgent>();
             var capsule = enemy.AddComponent<CapsuleCollider>();
             capsule.center = new Vector3(0f, 1f, 0f);
+            // The melee range: inMeleeRange while the player overlaps it.
+            var meleeRange = enemy.AddComponent<SphereCollider>();
+            meleeRange.center = capsule.center;
+            meleeRange.radius = 1f;
+            meleeRange.isTrigger = true;
             enemy.AddComponent<AudioSource>();
             enemy.AddComponent<Ragdoll>();
 
@@ -152,7 +164,6 @@ namespace Example
             bone.AddComponent<Rigidbody>().isKinematic = true;
             var collider = bone.AddComponent<BoxCollider>();
             collider.size = new Vector3(0.3f, 0.3f, 0.3f);
-            collider.enabled = false;
             return bone.transform;
         }
     }

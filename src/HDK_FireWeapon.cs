@@ -7,9 +7,10 @@ using UnityEngine;
 public class HDK_FireWeapon : MonoBehaviour
 {
 	/// <summary>
-	/// Every layer; trigger volumes are ignored.
+	/// The layers a shot can hit; trigger volumes are ignored.
 	/// </summary>
-	private const int HIT_LAYERS = ~0;
+	[SerializeField]
+	private LayerMask _hitLayers = ~0;
 
 	[SerializeField]
 	private int _damage = 25;
@@ -27,7 +28,7 @@ public class HDK_FireWeapon : MonoBehaviour
 
 		RaycastHit hit;
 
-		if (Physics.Raycast(view.position, direction, out hit, _range, HIT_LAYERS, QueryTriggerInteraction.Ignore) == false)
+		if (Physics.Raycast(view.position, direction, out hit, _range, _hitLayers, QueryTriggerInteraction.Ignore) == false)
 		{
 			return;
 		}

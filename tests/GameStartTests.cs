@@ -23,18 +23,36 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Director_RestartRespawnsAgentsAndDestroyStopsTheGame()
+        public void Director_RestartSpawnsParalyzedPlayerAgainAndDestroyDespawnsAndDeinitializes()
         {
-            Start();
+            var trigger = default(Trigger);
+            Start(setup: scene => trigger = Example.Scene.Add<Trigger>("Trigger", Vector3.zero));
+            trigger.gameObject.AddComponent<BoxCollider>().isTrigger = true;
             Scene.Enemy.TeleportTo(new Vector3(5f, 0f, 5f));
-            Scene.Player.TakeDamage(100f);
+            Scene.Player.transform.SetPositionAndRotation(new Vector3(-2f, 0f, 0f), Quaternion.LookRotation(Vector3.back));
+            Scene.Player.Paralyze(Scene.Enemy);
+            Engine.Run(3.5f);
+            Assert.False(Scene.Player.IsAlive);
 
             Scene.Director.Restart();
-            Assert.Equal(new Vector3(0f, 0f, 10f), Scene.Enemy.Position);
+            Assert.True(Scene.Player.IsAlive && !Scene.Player.IsParalyzed);
+            Assert.Equal((Vector3.zero, new Vector3(0f, 0f, 10f)), (Scene.Player.Position, Scene.Enemy.Position));
+            Assert.True(Vector3.Angle(Vector3.forward, Scene.Player.Forward) < 1f);
+            Input.SetAxis("Vertical", 1f);
+            Input.SetAxis("Mouse X", 1f);
+            Engine.Run(0.5f);
+            Assert.True(Scene.Player.Position.magnitude > 0.5f && Vector3.Angle(Vector3.forward, Scene.Player.Forward) > 10f);
 
+            Scene.Player.transform.position = Vector3.zero;
+            Engine.Tick();
+            var left = 0;
+            trigger.Leave += (sender, other) => left++;
             Object.Destroy(Scene.Director.gameObject);
+            Scene.Player.transform.position = new Vector3(0f, 0f, -20f);
+            Engine.Tick();
             Assert.False(Scene.Director.IsGameRunning);
-            Assert.False(Scene.Player.IsSpawnedAndReady);
+            Assert.True(Scene.Player.SpawnPoint == null && Scene.Enemy.SpawnPoint == null);
+            Assert.Equal(0, left);
         }
 
         [Fact]
@@ -72,9 +90,11 @@ namespace Game.Tests
         {
             Start();
             Input.SetAxis("Vertical", 1f);
+            Input.SetAxis("Horizontal", 1f);
 
             Engine.Run(1f);
-            Assert.Equal(Scene.Settings.Player.WalkSpeed, Scene.Player.Position.z, 1);
+            Assert.Equal(Scene.Settings.Player.WalkSpeed, Scene.Player.Position.magnitude, 1);
+            Input.SetAxis("Horizontal", 0f);
 
             Scene.Player.DisableMovement();
             var stopped = Scene.Player.Position;

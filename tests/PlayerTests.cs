@@ -20,9 +20,9 @@ namespace Game.Tests
             return obj;
         }
 
-        private static HidingPlace Closet()
+        private static HidingPlace Closet(float x = 3f)
         {
-            var closet = Interactive<HidingPlace>(new Vector3(3f, 1f, 0f));
+            var closet = Interactive<HidingPlace>(new Vector3(x, 1f, 0f));
             return Example.Scene.Set(closet, "m_CameraHolder", Example.Scene.Create("Holder", new Vector3(0f, 0.5f, 0f), closet.transform).transform);
         }
 
@@ -61,13 +61,20 @@ namespace Game.Tests
             Assert.Null(P.HoldingItem);
             Assert.Null(key.transform.parent);
             Assert.Equal(new object[] { key }, dropped);
+
+            key.Interact(P);
+            Assert.True(coin.Interact(P));
+            Assert.Same(coin, P.HoldingItem);
+            Assert.Null(key.transform.parent);
+            Assert.Equal(new object[] { key, key }, dropped);
         }
 
         [Fact]
         public void Player_HidesWithCameraUnderHolderNoMovementAndLeavesBack()
         {
-            HidingPlace closet = null;
-            Start(setup: s => closet = Closet());
+            HidingPlace closet = null, chest = null;
+            var controls = new GameObject("Controls");
+            Start(setup: s => { closet = Closet(); chest = Closet(-3f); Example.Scene.Set(s.Input, "m_MovementControls", controls); });
             var holder = P.Camera.transform.parent;
             var model = GameObject.Find("FPVModel");
             Input.SetAxis("Vertical", 1f);
@@ -77,16 +84,19 @@ namespace Game.Tests
             Assert.True(P.IsHidden && P.AnimationComponent.IsStopped);
             Assert.Same(closet.CameraHolder, P.Camera.transform.parent);
             Assert.Equal(new Vector3(3f, 1.5f, 0f), P.Camera.transform.position);
-            Assert.False(model.activeSelf);
+            Assert.False(model.activeSelf || controls.activeSelf);
             Assert.Equal(Vector3.zero, P.Position);
+            Assert.False(chest.Interact(P));
 
             closet.Interact(P);
             Engine.Run(0.5f);
             Assert.False(P.IsHidden || P.AnimationComponent.IsStopped);
             Assert.Same(holder, P.Camera.transform.parent);
             Assert.Equal(Vector3.zero, P.Camera.transform.localPosition);
-            Assert.True(model.activeSelf);
+            Assert.True(model.activeSelf && controls.activeSelf);
             Assert.True(P.Position.z > 1f);
+            chest.Interact(P);
+            Assert.True(P.IsHidden && P.HidingPlace == chest);
         }
 
         [Fact]
@@ -155,19 +165,24 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Player_AttackFiresOnlyACurrentGunAndTheShotDamagesTheZombie()
+        public void Player_AttackFiresOnlyACurrentGunWhoseShotAtTheSpineKnocksTheZombieDownUntilItGetsUp()
         {
             Start();
-            var animator = Scene.Enemy.Animator;
-            Assert.Null(P.WeaponManager.currentGun);
+            var down = Record(MessageID.Enemy.KnockedDown);
+            var camera = P.Camera.transform;
+            camera.rotation = Quaternion.LookRotation(Scene.Spine.position - camera.position);
             P.Attack();
             Assert.Equal(100, Scene.Zombie.health);
 
             P.WeaponManager.currentGun = Scene.Gun;
             Scene.Gun.SetActive(true);
             P.Attack();
-            Assert.True(Scene.Zombie.health < 100);
-            Assert.True(animator.GetTrigger("Hit"));
+            Assert.True(!Scene.Enemy.Animator.enabled && !Scene.Spine.GetComponent<Rigidbody>().isKinematic);
+            Assert.Single(down);
+
+            Engine.Run(12f);
+            Assert.True(Scene.Zombie.health == 100 && Scene.Enemy.Animator.enabled && Scene.Enemy.NavMeshAgent.enabled);
+            Assert.Equal(new Vector3(0f, 0f, 10f), Scene.Enemy.Position);
         }
 
         [Fact]

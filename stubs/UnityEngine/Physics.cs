@@ -252,11 +252,11 @@ namespace UnityEngine
             return hits;
         }
 
-        // Slab method; a box holding the origin is not hit.
+        // Slab method; a box holding the origin, on its surface too, is not hit.
         private static bool RayBox(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float distance)
         {
             distance = 0f;
-            if (o.x > min.x && o.x < max.x && o.y > min.y && o.y < max.y && o.z > min.z && o.z < max.z) return false;
+            if (o.x >= min.x && o.x <= max.x && o.y >= min.y && o.y <= max.y && o.z >= min.z && o.z <= max.z) return false;
 
             float tMin = 0f, tMax = float.PositiveInfinity;
             for (int axis = 0; axis < 3; axis++)

@@ -33,10 +33,11 @@ namespace Game.Gameplay
 
         protected override bool OnInteract(Agent agent)
         {
-            // Only the player can carry items, and not while hidden.
+            // Only the player can carry items, and not while hidden; the held one is dropped first.
             var player = agent as Player;
             if (player == null || player.IsHidden) return false;
 
+            player.DropItem();
             player.TakeItem(this);
             return true;
         }

@@ -40,11 +40,15 @@ namespace Game.Gameplay
         #region Public Methods
 
         /// <summary>
-        /// Respawns both agents at their spawn points and resets every gameplay object.
+        /// Spawns the player again, respawns the enemy, despawns the NPCs and resets every gameplay
+        /// object.
         /// </summary>
         public void Restart()
         {
             SpawnManager.RespawnAgents();
+            // A paralysis turned both controls off.
+            InputController.EnableMovementControl(true, true);
+            InputController.EnableLookControl(true);
 
             foreach (var gameplayObject in m_GameplayObjects)
             {
@@ -97,7 +101,9 @@ namespace Game.Gameplay
         {
             IsGameRunning = false;
 
-            if (SpawnManager == null) return;
+            // The child managers are destroyed first and already count as null, so the guard is
+            // whether Start ran.
+            if (m_GameplayObjects == null) return;
 
             SpawnManager.DespawnAgents();
 

@@ -31,7 +31,8 @@ namespace Game.Gameplay
         protected override bool OnInteract(Agent agent)
         {
             var player = agent as Player;
-            if (player == null) return false;
+            // A player hidden in another place is refused.
+            if (player == null || (player.IsHidden && player.HidingPlace != this)) return false;
 
             if (m_IsInUse)
                 player.LeaveHidingPlace(this);

@@ -24,7 +24,8 @@ namespace Game.Gameplay
         {
             m_IsMovementEnabled = enable;
 
-            if (affectControlVisibility && m_MovementControls != null) m_MovementControls.SetActive(enable);
+            // Enabling always shows the controls; disabling hides them only when asked.
+            if ((enable || affectControlVisibility) && m_MovementControls != null) m_MovementControls.SetActive(enable);
         }
 
         public void EnableLookControl(bool enable)
@@ -54,7 +55,8 @@ namespace Game.Gameplay
             {
                 var body = m_Character.transform;
                 var direction = body.right * Input.GetAxis("Horizontal") + body.forward * Input.GetAxis("Vertical");
-                m_Character.Move(direction.To2D() * MovementSpeed * Time.deltaTime);
+                // Limited to length 1, so diagonal input is no faster than straight input.
+                m_Character.Move(Vector3.ClampMagnitude(direction.To2D(), 1f) * MovementSpeed * Time.deltaTime);
             }
 
             if (m_IsLookEnabled)

@@ -29,12 +29,15 @@ namespace Game.Gameplay
 
         public void RespawnAgents()
         {
-            Player.Respawn(m_PlayerSpawnPoint);
+            DespawnNPCs();
+            Player.Spawn(m_PlayerSpawnPoint);
             Enemy.Respawn(m_EnemySpawnPoints[0]);
         }
 
         public void DespawnAgents()
         {
+            DespawnNPCs();
+
             foreach (Agent agent in new Agent[] { Player, Enemy })
             {
                 agent.Despawn();
@@ -73,6 +76,14 @@ namespace Game.Gameplay
         }
 
         #endregion
+
+        private void DespawnNPCs()
+        {
+            foreach (var npc in m_NPCs)
+            {
+                if (npc.SpawnPoint != null) npc.Despawn();
+            }
+        }
 
         protected override void OnInitialize(GameplayDirector director)
         {
