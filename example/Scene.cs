@@ -51,6 +51,15 @@ namespace Example
         }
 
         /// <summary>
+        /// Hands the spawn manager its NPC prefabs: inactive, as assets outside the scene are.
+        /// </summary>
+        public void SetNPCPrefabs(params NPC[] prefabs)
+        {
+            foreach (var prefab in prefabs) prefab.gameObject.SetActive(false);
+            Set(Director.GetComponentInChildren<SpawnManager>(), "m_NPCPrefabs", prefabs);
+        }
+
+        /// <summary>
         /// A director with its managers, a player at the origin facing +z, the enemy 10 ahead facing
         /// the player and a walkable floor; nothing runs until the first tick.
         /// </summary>

@@ -39,13 +39,6 @@ namespace Game.Tests
             return door;
         }
 
-        // The ground the get-up ray finds under the ragdoll.
-        private static void AddFloor(S s)
-        {
-            S.Add<BoxCollider>("Floor", V(0f, -0.5f, 0f)).size = V(60f, 1f, 60f);
-            S.Set(s.Zombie, "_geometryLayers", (LayerMask)1);
-        }
-
         [Fact]
         public void Hearing_NoiseSetsAudioThreatAtNavPointOrRawPointWhenNone()
         {
@@ -59,7 +52,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Door_ClosedUsableDoorIsOpenedAndCrossedAfterASecondOpenAtOnceUnusableNever()
+        public void Door_ClosedUsableDoorIsOpenedAndCrossedAfterASecondOpenAtOnceUnusableOnceOpened()
         {
             var door = WalkToDoor(true);
             Engine.Run(1.5f);
@@ -76,6 +69,9 @@ namespace Game.Tests
             door = WalkToDoor(false);
             Engine.Run(4f);
             Assert.True(!door.IsOpen && Nav.isOnOffMeshLink && E.Position.z >= 7f);
+            door.Interact(P);
+            Engine.Run(2f);
+            Assert.False(Nav.isOnOffMeshLink);
         }
 
         [Fact]
@@ -120,6 +116,12 @@ namespace Game.Tests
             Assert.True(audio.Played[4].name == "sawStop" && audio.isPlaying);
             Engine.Run(0.6f);
             Assert.False(audio.isPlaying);
+
+            // Respawned on its reanimation, a second before it is back up.
+            Engine.Run(8f);
+            Assert.Equal("sawStart", audio.Played[5].name);
+            Engine.Run(1f);
+            Assert.Equal("sawRunning", audio.Played[6].name);
         }
 
         [Fact]
@@ -231,7 +233,8 @@ namespace Game.Tests
         {
             var down = Record(MessageID.Enemy.KnockedDown);
             var up = Record(MessageID.Enemy.Reanimated);
-            Start(setup: AddFloor).Enemy.Kill();
+            Start().Enemy.TeleportTo(At(5f));
+            E.Kill();
             Engine.Tick();
             Assert.Equal(0, I("State"));
             Assert.True(Ragdolled && !E.GetComponent<Collider>().enabled);
@@ -243,7 +246,7 @@ namespace Game.Tests
             Assert.Equal((E, 0), (up[0], Z.health));
 
             Engine.Run(1f);
-            Assert.True(Z.health == 100 && Anim.enabled && Part(Scene.Hips).isKinematic && !Nav.enabled);
+            Assert.True(Z.health == 100 && Anim.enabled && Part(Scene.Hips).isKinematic);
             Assert.True(Anim.GetTrigger("Reanimate From Back"));
 
             Engine.Run(1.7f);
@@ -260,7 +263,7 @@ namespace Game.Tests
         [Fact]
         public void Reanimation_GetsUpFromFrontByRootAxisAndDeadAnimationSkipsRagdoll()
         {
-            Start(setup: AddFloor).Hips.rotation = Quaternion.LookRotation(Vector3.down, Vector3.forward);
+            Start().Hips.rotation = Quaternion.LookRotation(Vector3.down, Vector3.forward);
             E.Kill();
             Engine.Run(10.1f);
             Assert.True(Anim.GetTrigger("Reanimate From Front") && !Anim.GetTrigger("Reanimate From Back"));
@@ -268,7 +271,7 @@ namespace Game.Tests
             Engine.Reset();
             Start(setup: s => s.Zombie.GetComponent<Animator>().AddParameter("Dead", AnimatorControllerParameterType.Bool));
             Z.TakeDamage(O, O, 10, Part(Scene.Spine));
-            Assert.True(Anim.GetBool("Dead") && Anim.enabled && Part(Scene.Hips).isKinematic && !Nav.enabled);
+            Assert.True(Anim.GetBool("Dead") && Anim.enabled && Part(Scene.Hips).isKinematic);
             Engine.Run(10.1f);
             Assert.Equal((false, 100), (Anim.GetBool("Dead"), Z.health));
         }

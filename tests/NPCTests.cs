@@ -15,11 +15,12 @@ namespace Game.Tests
     public class NPCTests : GameTest
     {
         /// <summary>
-        /// An NPC: "Dead" bool, sounds, script, ragdoll of Hips with separable Head and LeftHand drag points.
+        /// An NPC prefab: "Dead" bool, sounds, script, ragdoll of Hips with separable Head and LeftHand drag points,
+        /// a second LeftHand point; a Butcher also has a dragger.
         /// </summary>
-        static NPC Npc(Vector3 at, ENPCType type = Victim, params Cmd[] commands)
+        static NPC Npc(ENPCType type = Victim, params Cmd[] commands)
         {
-            var go = Create("NPC", at);
+            var go = Create(type.ToString(), V(5, 0, -20));
             go.AddComponent<Animator>().AddParameter("Dead", AnimatorControllerParameterType.Bool);
             go.AddComponent<NavMeshAgent>();
             go.AddComponent<AudioSource>();
@@ -28,6 +29,8 @@ namespace Game.Tests
             var hips = Bone<Bodypart>("Hips", Vector3.up, go.transform).transform;
             Set(Bone<SeparableBodypart>("Head", V(0, 0.5, 0), hips).gameObject.AddComponent<DragPoint>(), "m_Type", Head);
             Set(Bone<DragPoint>("LeftHand", V(-0.3, 0.4, 0), hips), "m_Type", LeftHand);
+            Set(Add<DragPoint>("Hand2", Vector3.zero, go.transform), "m_Type", LeftHand);
+            if (type == Butcher) Add<RigidbodyDragger>("Dragger", V(0, 1, 1), go.transform);
             // Without commands of its own, a script that never ends keeps the NPC taken once spawned.
             Set(go.AddComponent<AIScriptCommandManager>(), "m_Commands", commands.Length > 0 ? commands : new[] { new Cmd { Duration = -1 } });
             return Set(Set(Set(go.AddComponent<NPC>(), "m_NPCType", type), "m_LoopSound", Clip("loop")), "m_DeathSounds", Sounds("npcDeath"));
@@ -49,9 +52,8 @@ namespace Game.Tests
         [Fact]
         public void NPC_SpawnsOnNavSurfaceWithHealthAndLoopAndHandsIKAheadAlongFacing()
         {
-            NPC npc = null;
-            Start(setup: s => npc = Npc(V(5, 0, 0)));
-            Assert.Same(npc, Spawn(V(8, 1, 3)));
+            Start(setup: s => s.SetNPCPrefabs(Npc()));
+            var npc = Spawn(V(8, 1, 3));
             npc.transform.rotation = Quaternion.LookRotation(Vector3.right);
             Engine.Tick();
 
@@ -62,13 +64,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void NPC_RagdollKillSeparatesPartsRespawnDespawnResetThemAndOnlyFreeNPCsSpawn()
+        public void NPC_PoolGivesFreeOrNewNPCsAndRagdollKillSeparatesPartsThatRespawnReuseAndDespawnReset()
         {
-            NPC npc = null;
-            Start(setup: s => npc = Npc(V(5, 0, 0)));
-            Spawn(npc.Position);
-            Assert.Null(Spawn(npc.Position));
-            Assert.Null(Spawn(npc.Position, Butcher));
+            Start(setup: s => s.SetNPCPrefabs(Npc(Victim, new Cmd { Duration = 0.5f })));
+            var npc = Spawn(V(5, 0, 0));
+            Assert.NotSame(npc, Spawn(V(5, 0, 3)));
+            Assert.Null(Spawn(V(5, 0, 0), Butcher));
             var head = npc.GetDragPoint(Head).transform;
             var hips = head.parent;
 
@@ -76,21 +77,21 @@ namespace Game.Tests
             Engine.Run(0.2f);
             Assert.Null(head.parent);
             npc.Respawn(npc.SpawnPoint);
-            Assert.True(head.parent == hips && V(0, 0.5, 0) == head.localPosition && npc.IsAlive);
+            Assert.True(head.parent == hips && V(0, 0.5, 0) == head.localPosition && npc.IsAlive && npc.Animator.enabled);
 
             npc.Kill(true, true);
+            Engine.Run(0.5f);
+            Assert.Same(npc, Spawn(V(5, 0, 0)));
+            Assert.True(head.parent == hips && head.GetComponent<Rigidbody>().isKinematic);
             npc.Despawn();
-            Assert.True(head.parent == hips && head.GetComponent<Rigidbody>().isKinematic && !npc.Audio.isPlaying);
-            Assert.Same(npc, Spawn(npc.Position));
+            Assert.False(npc.Audio.isPlaying || npc.IsScriptRunning);
         }
 
         [Fact]
         public void NPC_KillByAnimatorDeadOrRagdollKeepingPartsAndNeverTwice()
         {
-            NPC a = null, b = null;
-            Start(setup: s => { a = Npc(V(5, 0, 0)); b = Npc(V(-5, 0, 0)); });
-            Spawn(a.Position);
-            Spawn(b.Position);
+            Start(setup: s => s.SetNPCPrefabs(Npc()));
+            NPC a = Spawn(V(5, 0, 0)), b = Spawn(V(-5, 0, 0));
 
             a.Kill(false);
             a.Kill(true, true);
@@ -106,18 +107,9 @@ namespace Game.Tests
         [Fact]
         public void NPC_DragsFirstPointOfTypeOfClosestOtherNPCUntilStop()
         {
-            NPC butcher = null, near = null, far = null;
-            Start(setup: s =>
-            {
-                butcher = Npc(V(5, 0, 0), Butcher);
-                Add<RigidbodyDragger>("Dragger", V(0, 1, 1), butcher.transform);
-                near = Npc(V(5, 0, 3));
-                Set(Add<DragPoint>("Hand2", Vector3.zero, near.transform), "m_Type", LeftHand);
-                far = Npc(V(5, 0, -6));
-            });
-            Spawn(butcher.Position, Butcher);
-            Spawn(near.Position);
-            Spawn(far.Position);
+            Start(setup: s => s.SetNPCPrefabs(Npc(Butcher), Npc()));
+            NPC butcher = Spawn(V(5, 0, 0), Butcher), near = Spawn(V(5, 0, 3));
+            Spawn(V(5, 0, -6));
             var hand = near.GetDragPoint(LeftHand).transform;
             Assert.Equal("LeftHand", hand.name);
             Assert.Null(near.GetDragPoint(RightFoot));
@@ -135,9 +127,8 @@ namespace Game.Tests
         [Fact]
         public void NPC_WeaponTaggedChainsawCollisionStartsEffectAndExitStopsIt()
         {
-            NPC npc = null;
-            Start(setup: s => npc = Npc(V(5, 0, 0)));
-            Spawn(npc.Position);
+            Start(setup: s => s.SetNPCPrefabs(Npc()));
+            var npc = Spawn(V(5, 0, 0));
             var saw = Create("Saw", npc.Position);
             saw.AddComponent<BoxCollider>();
             saw.AddComponent<Rigidbody>().isKinematic = true;
@@ -162,7 +153,6 @@ namespace Game.Tests
         [Fact]
         public void NPC_ScriptActivatesObjectThenRagdollsWithImpulseOnDragPointUntilListDone()
         {
-            NPC npc = null;
             GameObject lamp = null;
             Start(setup: s =>
             {
@@ -170,13 +160,15 @@ namespace Game.Tests
                 lamp.AddComponent<AudioSource>().clip = Clip("buzz");
                 lamp.AddComponent<GameplayEffect>();
                 lamp.SetActive(false);
-                npc = Npc(V(5, 0, 0), Victim,
+                s.SetNPCPrefabs(Npc(Victim,
                     new Cmd { Type = ActivateObject, Duration = 0.5f, Sound = Clip("scream"), GameObject = lamp },
-                    new Cmd { Type = AddForce, Duration = 0.25f, Sound = Clip("thud"), Is3DSound = true, Destination = Create("Hook", V(5, 0, 10)).transform, Speed = 4f, DragPoint = Head });
+                    new Cmd { Type = AddForce, Duration = 0.25f, Sound = Clip("thud"), Is3DSound = true, Destination = Create("Hook", V(5, 0, 10)).transform, Speed = 4f, DragPoint = Head }));
             });
 
-            Spawn(npc.Position);
-            Assert.True(lamp.activeSelf && npc.IsScriptRunning);
+            var npc = Spawn(V(5, 0, 0));
+            Assert.True(npc.IsScriptRunning && !lamp.activeSelf);
+            Engine.Tick();
+            Assert.True(lamp.activeSelf);
             Assert.Single(lamp.GetComponent<AudioSource>().Played);
             Assert.Contains(Scene.Scary.Played, clip => clip.name == "scream");
             Engine.Run(0.4f);
@@ -191,17 +183,23 @@ namespace Game.Tests
             Assert.True(npc.IsScriptRunning);
             Engine.Run(0.3f);
             Assert.False(npc.IsScriptRunning);
+
+            Assert.Same(npc, Spawn(V(5, 0, 0)));
+            npc.Despawn();
+            Engine.Run(1f);
+            Assert.True(npc.IsAlive && !npc.IsScriptRunning);
         }
 
         [Fact]
         public void NPC_ScriptForceWithoutThatDragPointPushesEveryBodyAndNegativeDurationNeverEnds()
         {
-            NPC npc = null;
-            Start(setup: s => npc = Npc(V(5, 0, 0), Victim,
+            Start(setup: s => s.SetNPCPrefabs(Npc(Victim,
                 new Cmd { Type = AddForce, Duration = 0.1f, Destination = Create("Hook", V(5, 0, -10)).transform, Speed = 2f, DragPoint = RightFoot },
-                new Cmd { Type = ActivateObject, Duration = -1f }));
+                new Cmd { Type = ActivateObject, Duration = -1f })));
 
-            Spawn(npc.Position);
+            // Pushed from its point toward the hook, not from where the prefab stands.
+            var npc = Spawn(V(5, 0, 0));
+            Engine.Tick();
             Assert.All(npc.Ragdoll.Rigidbodies, body => Assert.Equal(-2f, body.velocity.z, 3));
             Engine.Run(5f);
             Assert.True(npc.IsScriptRunning);

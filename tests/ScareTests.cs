@@ -221,22 +221,26 @@ namespace Game.Tests
         [Fact]
         public void AIScriptScare_SpawnsNPCsRunsWhileTheirScriptsRunThenDeactivatesAndReplays()
         {
-            NPC npc = null;
             ScaryObject scare = null;
             Start(setup: scene =>
             {
-                npc = Add<NPC>("Victim", new Vector3(20f, 0f, 20f));
-                npc.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>();
-                npc.gameObject.AddComponent<Animator>();
-                npc.gameObject.AddComponent<AudioSource>();
-                Set(npc.gameObject.AddComponent<AIScriptCommandManager>(), "m_Commands", new[] { new AIScriptCommandData { Duration = 1f } });
-                scare = Set(Scare<AIScriptScaryObject>("ai", new Vector3(0f, 0f, 2f)), "m_Spawnpoints", new[] { Add<NPCSpawnPoint>("NPCSpawn", new Vector3(3f, 0f, 3f)) });
+                var prefab = Add<NPC>("Victim", new Vector3(20f, 0f, 20f));
+                prefab.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>();
+                prefab.gameObject.AddComponent<Animator>();
+                prefab.gameObject.AddComponent<AudioSource>();
+                Set(prefab.gameObject.AddComponent<AIScriptCommandManager>(), "m_Commands", new[] { new AIScriptCommandData { Duration = 1f } });
+                scene.SetNPCPrefabs(prefab);
+                var points = new[] { Add<NPCSpawnPoint>("NPCSpawn", new Vector3(3f, 0f, 3f)), Add<NPCSpawnPoint>("NPCSpawn", new Vector3(-3f, 0f, 3f)) };
+                scare = Set(Scare<AIScriptScaryObject>("ai", new Vector3(0f, 0f, 2f)), "m_Spawnpoints", points);
             });
 
             Engine.Run(0.5f);
+            var npcs = Object.FindObjectsOfType<NPC>();
+            var npc = npcs[0];
+            Assert.Equal(2, npcs.Length);
             Assert.Equal(new Vector3(3f, 0f, 3f), npc.Position);
             Assert.True(npc.IsScriptRunning && scare.IsRunning);
-            Engine.Run(1f);
+            Engine.Run(1.1f);
             Assert.False(npc.IsScriptRunning || scare.IsRunning);
             Engine.Run(0.5f);
             Assert.True(npc.IsScriptRunning && scare.IsRunning);

@@ -1,4 +1,5 @@
 // Stand-in for the Unity engine: AudioClip and AudioSource (timed playback, plus a record of what was played).
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -21,9 +22,9 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        private bool m_Playing;
-        private double m_StartTime;
-        private double m_OneShotEnd = double.NegativeInfinity;
+        [NonSerialized] private bool m_Playing;
+        [NonSerialized] private double m_StartTime;
+        [NonSerialized] private double m_OneShotEnd = double.NegativeInfinity;
 
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
@@ -33,7 +34,7 @@ namespace UnityEngine
         public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
 
         // stand-in: every clip handed to Play, PlayOneShot or PlayDelayed, in order.
-        public List<AudioClip> Played { get; } = new List<AudioClip>();
+        [field: NonSerialized] public List<AudioClip> Played { get; } = new List<AudioClip>();
 
         public bool isPlaying
         {

@@ -92,7 +92,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal bool m_Started;
+        [NonSerialized] internal bool m_Started;
 
         internal override void OnAwake() => Messages.Invoke(this, "Awake");
         internal override void OnEnabledHook() => Messages.Invoke(this, "OnEnable");

@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine: Object and GameObject (identity, look-ups, activation, destruction).
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -42,6 +44,84 @@ namespace UnityEngine
             else if (obj is Transform t) t.gameObject.DestroyNow();
             else if (obj is Component c) c.DestroyNow();
             else obj.m_Destroyed = true;
+        }
+
+        // Clones original's whole GameObject with its children and returns original's counterpart in the clone.
+        public static T Instantiate<T>(T original) where T : Object
+        {
+            var source = original is Component component ? component.gameObject : (GameObject)(Object)original;
+            var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
+            var root = CloneTree(source.transform, null, map);
+            root.name = source.name + "(Clone)";
+            root.transform.localPosition = source.transform.position;
+            root.transform.localRotation = source.transform.rotation;
+            foreach (var pair in map)
+                if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, map);
+            root.SetActive(source.activeSelf);
+            return (T)map[original];
+        }
+
+        // Built inactive, so adding components wakes nothing; the root's activeSelf is set last by Instantiate.
+        private static GameObject CloneTree(Transform original, Transform parent, Dictionary<Object, Object> map)
+        {
+            var go = new GameObject(original.name);
+            go.SetActive(false);
+            go.transform.SetParent(parent, false);
+            go.tag = original.gameObject.tag;
+            go.layer = original.gameObject.layer;
+            go.transform.localPosition = original.localPosition;
+            go.transform.localRotation = original.localRotation;
+            go.transform.localScale = original.localScale;
+            map[original.gameObject] = go;
+            map[original] = go.transform;
+            foreach (var c in original.gameObject.m_Components)
+                if (!(c is Transform)) map[c] = go.AddComponent(c.GetType());
+            foreach (var child in original.m_Children)
+                CloneTree(child, go.transform, map);
+            if (parent != null) go.SetActive(original.gameObject.activeSelf);
+            return go;
+        }
+
+        // Engine types copy every field but their [NonSerialized] runtime state; game types only serialized fields.
+        private static void CopyFields(object from, object to, Dictionary<Object, Object> map)
+        {
+            const BindingFlags FLAGS = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            for (var t = from.GetType(); t != typeof(Component) && t != typeof(object); t = t.BaseType)
+            {
+                bool engine = t.Assembly == typeof(Object).Assembly;
+                foreach (var field in t.GetFields(FLAGS))
+                    if (!field.IsDefined(typeof(NonSerializedAttribute)) && (engine || field.IsPublic || field.IsDefined(typeof(SerializeField))))
+                        field.SetValue(to, CopyValue(field.GetValue(from), map));
+            }
+        }
+
+        // Objects map into the clone (others are kept), collections are copied, [Serializable] classes deep-copied.
+        private static object CopyValue(object value, Dictionary<Object, Object> map)
+        {
+            switch (value)
+            {
+                case null:
+                    return null;
+                case Object o:
+                    return map.TryGetValue(o, out var clone) ? clone : o;
+                case Array array:
+                    var copy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
+                    for (int i = 0; i < array.Length; i++) copy.SetValue(CopyValue(array.GetValue(i), map), i);
+                    return copy;
+                case IList list when list.GetType().IsGenericType:
+                    var newList = (IList)Activator.CreateInstance(list.GetType());
+                    foreach (var item in list) newList.Add(CopyValue(item, map));
+                    return newList;
+                case IDictionary dictionary:
+                    var newDictionary = (IDictionary)Activator.CreateInstance(dictionary.GetType());
+                    foreach (DictionaryEntry entry in dictionary) newDictionary[CopyValue(entry.Key, map)] = CopyValue(entry.Value, map);
+                    return newDictionary;
+            }
+            var type = value.GetType();
+            if (!type.IsClass || !Attribute.IsDefined(type, typeof(SerializableAttribute)) || type.GetConstructor(Type.EmptyTypes) == null) return value;
+            var instance = Activator.CreateInstance(type);
+            CopyFields(value, instance, map);
+            return instance;
         }
 
         public static T[] FindObjectsOfType<T>()

@@ -13,6 +13,8 @@ namespace Game.Gameplay
 
         protected virtual void OnRespawn(Agent agent) { }
 
+        protected virtual void OnDespawn(Agent agent) { }
+
         void IAgentComponent.Initialize(Agent agent)
         {
             Owner = agent;
@@ -36,7 +38,7 @@ namespace Game.Gameplay
 
         void IAgentComponent.Despawn(Agent agent)
         {
-            // The components keep their state until the next Spawn.
+            OnDespawn(agent);
         }
     }
 }

@@ -195,10 +195,11 @@ namespace Game.Gameplay
             var offMeshLinkData = this.NavMeshAgent.currentOffMeshLinkData;
             var openable = offMeshLinkData.offMeshLink.GetComponentInChildren<OpenableInteractiveObject>();
 
-            // If the link has no usable door, the field is cleared and the agent stays waiting on
-            // the link. OnUpdate retries on the next frame.
-            if (openable == null || !openable.IsUsableByAI)
+            // If the link has no usable or open door, the field is cleared a frame later and the
+            // agent stays waiting on the link. OnUpdate retries then.
+            if (openable == null || !(openable.IsUsableByAI || openable.IsOpen))
             {
+                yield return null;
                 m_OffMeshLinkCoroutine = null;
             }
             else

@@ -24,7 +24,7 @@ namespace Game.Gameplay
         private AudioClip m_LoopSound;
 
         /// <summary>
-        /// Exposed for whoever pre-creates instances; this class never reads it.
+        /// How many instances the SpawnManager pre-creates from this prefab.
         /// </summary>
         [SerializeField]
         private int m_PreCacheAmount = 1;
@@ -124,6 +124,7 @@ namespace Game.Gameplay
             // Body parts are reset before health is refilled, so a separated NPC returns whole
             // before it can be killed again.
             ResetBodyparts();
+            DisableRagdoll();
             RefillHealth();
             TeleportTo(spawnPoint.Position);
         }
@@ -248,8 +249,11 @@ namespace Game.Gameplay
             var offMeshLinkData = NavMeshAgent.currentOffMeshLinkData;
             var openable = offMeshLinkData.offMeshLink.GetComponentInChildren<OpenableInteractiveObject>();
 
-            if (openable == null || !openable.IsUsableByAI)
+            // A door the AI can't use is crossed only once it is open; the field is cleared a
+            // frame later, so OnUpdate retries.
+            if (openable == null || !(openable.IsUsableByAI || openable.IsOpen))
             {
+                yield return null;
                 m_OffMeshLinkCoroutine = null;
             }
             else

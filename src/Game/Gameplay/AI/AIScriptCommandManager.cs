@@ -13,20 +13,38 @@ namespace Game.Gameplay.AI
 
         private int m_NextCommandIndex;
         private AIScriptCommand m_Command;
+        private bool m_IsStartPending;
 
-        public bool IsRunning => m_Command != null;
+        public bool IsRunning => m_IsStartPending || m_Command != null;
 
         protected override void OnSpawn(Agent agent)
         {
             base.OnSpawn(agent);
 
+            // The first command starts on the next frame, once the NPC stands at its point.
             m_NextCommandIndex = 0;
-            StartNextCommand();
+            m_Command = null;
+            m_IsStartPending = m_Commands.SafeLength() > 0;
+        }
+
+        protected override void OnDespawn(Agent agent)
+        {
+            base.OnDespawn(agent);
+
+            m_IsStartPending = false;
+            m_Command = null;
         }
 
         protected override void OnUpdate()
         {
             base.OnUpdate();
+
+            if (m_IsStartPending)
+            {
+                m_IsStartPending = false;
+                StartNextCommand();
+                return;
+            }
 
             if (m_Command == null) return;
 
