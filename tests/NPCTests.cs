@@ -50,7 +50,7 @@ namespace Game.Tests
             Scene.Director.SpawnManager.SpawnNPC(Set(Add<NPCSpawnPoint>("NPCSpawn", at), "m_Type", type));
 
         [Fact]
-        public void NPC_SpawnsOnNavSurfaceWithHealthAndLoopAndHandsIKAheadAlongFacing()
+        public void NPC_SpawnsOnNavSurfaceWithHealthAndLoopAndHandsIKAheadAlongFacingUntilRestartOrDestroy()
         {
             Start(setup: s => s.SetNPCPrefabs(Npc()));
             var npc = Spawn(V(8, 1, 3));
@@ -61,6 +61,12 @@ namespace Game.Tests
             Assert.True(npc.Health == 1f && npc.Audio.isPlaying && npc.Audio.loop && npc.Audio.clip.name == "loop");
             var hand = npc.Position + V(0.5, 0.5, 0);
             Assert.True(hand == npc.Animator.GetIKPosition(AvatarIKGoal.LeftHand) && hand == npc.Animator.GetIKPosition(AvatarIKGoal.RightHand));
+
+            Scene.Director.Restart();
+            Assert.False(npc.Audio.isPlaying);
+            Spawn(V(8, 1, 3));
+            Object.Destroy(Scene.Director.gameObject);
+            Assert.False(npc.Audio.isPlaying);
         }
 
         [Fact]
