@@ -1,22 +1,15 @@
 using UnityEngine;
 
 /// <summary>
-/// One state of an HDK_AIStateMachine on the same object. The plain state keeps its machine in it;
-/// derived states return another type from OnUpdate to switch.
+/// One state of an HDK_AIStateMachine on the same object. The plain state stays as it is; derived
+/// states return another type from OnUpdate to switch.
 /// </summary>
 public class HDK_AIState : MonoBehaviour
 {
 	[SerializeField]
 	protected AIStateType _stateType;
 
-	protected HDK_AIStateMachine _stateMachine;
-
 	public AIStateType stateType { get { return _stateType; } }
-
-	public void SetStateMachine(HDK_AIStateMachine stateMachine)
-	{
-		_stateMachine = stateMachine;
-	}
 
 	public virtual void OnEnterState() { }
 

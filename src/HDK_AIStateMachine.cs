@@ -164,7 +164,6 @@ public abstract class HDK_AIStateMachine : MonoBehaviour
 		foreach (HDK_AIState state in GetComponents<HDK_AIState>())
 		{
 			_states[state.stateType] = state;
-			state.SetStateMachine(this);
 		}
 
 		if (_states.TryGetValue(AIStateType.Idle, out _currentState))

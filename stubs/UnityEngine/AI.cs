@@ -8,8 +8,6 @@ namespace UnityEngine.AI
     public struct NavMeshHit
     {
         public Vector3 position { get; set; }
-        public float distance { get; set; }
-        public bool hit { get; set; }
     }
 
     public class NavMeshPath
@@ -23,7 +21,6 @@ namespace UnityEngine.AI
         public OffMeshLink offMeshLink { get; internal set; }
         public Vector3 startPos { get; internal set; }
         public Vector3 endPos { get; internal set; }
-        public bool valid { get; internal set; }
     }
 
     public class OffMeshLink : Behaviour
@@ -57,7 +54,7 @@ namespace UnityEngine.AI
             // Every surface is the built-in Walkable area (index 0).
             if ((areaMask & 1) == 0) return false;
             if (!Nearest(sourcePosition, out var point, out var distance) || distance > maxDistance) return false;
-            hit = new NavMeshHit { position = point, distance = distance, hit = true };
+            hit = new NavMeshHit { position = point };
             return true;
         }
 
@@ -120,12 +117,6 @@ namespace UnityEngine.AI
         public bool autoTraverseOffMeshLink { get; set; } = true;
         public bool isOnOffMeshLink => m_OnLink;
         public OffMeshLinkData currentOffMeshLinkData => m_OnLink ? m_LinkData : default;
-
-        public Vector3 destination
-        {
-            get => m_HasPath ? m_Destination : transform.position;
-            set => SetDestination(value);
-        }
 
         // The agent's point on the nav mesh: its transform minus the base offset.
         private Vector3 NavPosition => transform.position - new Vector3(0f, baseOffset, 0f);
@@ -210,7 +201,7 @@ namespace UnityEngine.AI
             if (link == null) return;
 
             m_OnLink = true;
-            m_LinkData = new OffMeshLinkData { offMeshLink = link, startPos = link.startTransform.position, endPos = link.endTransform.position, valid = true };
+            m_LinkData = new OffMeshLinkData { offMeshLink = link, startPos = link.startTransform.position, endPos = link.endTransform.position };
             if (autoTraverseOffMeshLink) CompleteOffMeshLink();
         }
 
