@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// One state of an HDK_AIStateMachine on the same object. The plain state stays as it is; derived
-/// states return another type from OnUpdate to switch.
+/// One state of an HDK_AIStateMachine on the same object. The plain state keeps its machine in it;
+/// derived states return another type from OnUpdate to switch.
 /// </summary>
 public class HDK_AIState : MonoBehaviour
 {
