@@ -40,15 +40,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Hearing_NoiseSetsAudioThreatAtNavPointOrRawPointWhenNone()
+        public void Hearing_HangingItemSetsAudioThreatAtRawPointWithNoNavPointNear()
         {
-            var trap = Start(setup: AddTrap).Zombie.SpawnTrap(V(0f, 0.5f, 0f));
-            Engine.Tick();
-            Assert.Equal((true, AITargetType.Audio, O, 10f, trap.GetComponent<Collider>()), (P.IsInsideTrap, Z.AudioThreat.type, Z.AudioThreat.position, Z.AudioThreat.distance, Z.AudioThreat.collider));
-
+            Start();
             S.Add<HangingNoiseMakingItem>("Bell", V(0f, 3f, 10f)).gameObject.AddComponent<AudioSource>();
             Object.FindObjectOfType<HangingNoiseMakingItem>().ForceActivation(null);
-            Assert.Equal((V(0f, 3f, 10f), 3f, null), (Z.AudioThreat.position, Z.AudioThreat.distance, Z.AudioThreat.collider));
+            Assert.Equal((AITargetType.Audio, V(0f, 3f, 10f), 3f, null), (Z.AudioThreat.type, Z.AudioThreat.position, Z.AudioThreat.distance, Z.AudioThreat.collider));
         }
 
         [Fact]

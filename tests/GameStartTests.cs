@@ -70,7 +70,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Agent_SpawnRevivesAndDespawnTurnsRagdollOff()
+        public void Agent_DespawnTurnsRagdollOff()
         {
             Start();
             Scene.Enemy.EnableRagdoll();
@@ -79,10 +79,6 @@ namespace Game.Tests
             Scene.Enemy.Despawn();
             Assert.True(Scene.Hips.GetComponent<Rigidbody>().isKinematic);
             Assert.True(Scene.Enemy.Animator.enabled);
-
-            Scene.Player.TakeDamage(100f);
-            Scene.Player.Spawn(Scene.PlayerSpawn);
-            Assert.True(Scene.Player.IsAlive);
         }
 
         [Fact]

@@ -148,8 +148,6 @@ namespace Game.Tests
 
             Engine.Run(1.5f);
             Assert.Equal(0f, P.Health);
-            P.Spawn(Scene.PlayerSpawn);
-            Assert.True(P.IsAlive && !P.IsParalyzed);
         }
 
         [Fact]

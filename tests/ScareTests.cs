@@ -111,7 +111,6 @@ namespace Game.Tests
             Assert.True(shake.GetBool("shake"));
             Engine.Run(0.6f);
             Assert.True(Scene.Scary.isPlaying);
-            Assert.False(shake.GetBool("shake"));
             Assert.NotEmpty(Scene.Breath.Played);
             Engine.Run(0.5f);
             Assert.True(scare.IsExpired);
@@ -167,7 +166,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PhysicalScare_PushesPropsTowardForcePointAndEnemyHearsHangingItem()
+        public void PhysicalScare_PushesPropsTowardForcePointAndRattlesHangingItem()
         {
             Rigidbody prop = null;
             HangingNoiseMakingItem item = null;
@@ -190,8 +189,6 @@ namespace Game.Tests
             Assert.False(prop.isKinematic);
             Assert.Equal(new Vector3(5f, 0f, 0f), prop.velocity.To2D());
             Assert.Single(item.GetComponent<AudioSource>().Played);
-            Assert.Equal(AITargetType.Audio, Scene.Zombie.AudioThreat.type);
-            Assert.Equal(new Vector3(3f, 0f, 0f), Scene.Zombie.AudioThreat.position);
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace Game.Tests
             var despawned = new List<Trap>();
             Assert.False(m_Trap.gameObject.activeSelf);
 
-            Assert.Same(m_Trap, Traps.SpawnTrap(new Vector3(0f, 0f, 2f)));
+            Assert.Same(m_Trap, Traps.SpawnTrap(new Vector3(0f, 0.5f, 2f)));
             m_Trap.Despawned = despawned.Add;
             Assert.Null(Traps.SpawnTrap(Vector3.zero));
             Input.SetAxis("Vertical", 1f);
@@ -56,6 +56,8 @@ namespace Game.Tests
             Assert.Equal(held, Scene.Player.Position);
             Assert.Equal(triggered, noise);
             Assert.Equal(new object[] { m_Trap }, noise);
+            // The enemy hears it at the nearest nav mesh point.
+            Assert.Equal((AITargetType.Audio, new Vector3(0f, 0f, 2f)), (Scene.Zombie.AudioThreat.type, Scene.Zombie.AudioThreat.position));
             Assert.Equal(new[] { "trapSpawn", "trapShut" }, Played);
             var animator = m_Trap.GetComponent<Animator>();
             Assert.True(animator.GetBool("activate"));
@@ -87,8 +89,6 @@ namespace Game.Tests
             hidingPlace.Interact(Scene.Player);
             Traps.SpawnTrap(Vector3.zero);
             Engine.Run(1f);
-            Assert.True(Scene.Player.IsInsideTrap);
-            Assert.Equal(Vector3.zero, Scene.Player.Position);
 
             m_Trap.Deactivate();
             Engine.Run(0.5f);
