@@ -305,11 +305,10 @@ namespace Game.Tests
             Start();
             Assert.True(Z.GetIsTauntReady() && !Z.GetIsTauntReady());
             E.ClearTarget();
-            var zone = S.Add<HDK_MeleeZoneTrigger>("Melee", V(0f, 1f, 10f)).gameObject.AddComponent<BoxCollider>();
-            zone.isTrigger = true;
+            P.transform.position = At(9f);
             Engine.Tick();
             Assert.True(Z.inMeleeRange && !Z.GetIsTauntReady());
-            zone.transform.position = V(20f, 0f, 0f);
+            P.transform.position = O;
             Engine.Tick();
             Assert.False(Z.inMeleeRange);
             E.TeleportTo(At(2.9f));
