@@ -102,7 +102,6 @@ namespace UnityEngine.AI
         private const float ON_MESH_TOLERANCE = 0.5f;
 
         private bool m_HasPath;
-        private Vector3 m_Destination;
         private Vector3 m_Goal;
         private bool m_OnLink;
         private OffMeshLinkData m_LinkData;
@@ -135,7 +134,6 @@ namespace UnityEngine.AI
         {
             var path = new NavMeshPath();
             if (!CalculatePath(target, path)) return false;
-            m_Destination = target;
             m_Goal = path.corners[path.corners.Length - 1];
             m_HasPath = true;
             return true;
