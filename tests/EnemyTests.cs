@@ -59,7 +59,7 @@ namespace Game.Tests
 
             Engine.Reset();
             WalkToDoor(true, true);
-            Engine.Run(2.5f);
+            Engine.Run(2.5f, 0.15f);
             Assert.Equal(2f, E.Position.z, 1);
 
             Engine.Reset();

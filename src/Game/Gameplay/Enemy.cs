@@ -218,6 +218,7 @@ namespace Game.Gameplay
                     }
                     else
                     {
+                        yield return null;
                         m_OffMeshLinkCoroutine = null;
                     }
                 }

@@ -271,6 +271,7 @@ namespace Game.Gameplay
                     }
                     else
                     {
+                        yield return null;
                         m_OffMeshLinkCoroutine = null;
                     }
                 }

@@ -36,9 +36,9 @@ namespace Game.Gameplay.AI
                 navAgent.transform.rotation = Quaternion.RotateTowards(navAgent.transform.rotation, targetRotation, 360f);
             }
 
-            // The loop runs while the agent is farther than 0.1 or time remains. It exits early if
+            // The loop runs while the agent is farther than 0.1 and time remains. It exits early if
             // the agent leaves the link, and rotation updates are turned back on when it does.
-            while (distance > 0.1f || timeout > 0f)
+            while (distance > 0.1f && timeout > 0f)
             {
                 if (!navAgent.isOnOffMeshLink)
                 {
