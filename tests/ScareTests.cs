@@ -134,6 +134,7 @@ namespace Game.Tests
             Engine.Run(1f);
             Assert.False(scare.IsActivationReady);
             Scene.Player.transform.rotation = Quaternion.LookRotation(Vector3.back);
+            Scene.Player.Camera.transform.rotation = Quaternion.LookRotation(new Vector3(0f, -2f, -1f));
             Assert.True(scare.IsActivationReady);
             Engine.Run(0.5f);
             Assert.Equal(1, Fired("look"));

@@ -279,7 +279,7 @@ namespace Game.Gameplay
 
 			var camera = GameplayDirector.Player.Camera;
 			Vector3 cameraPosition = camera.transform.position;
-			Vector3 cameraDirection = camera.transform.forward;
+			Vector3 cameraDirection = camera.transform.forward.To2D();
 
 			// The check is horizontal only, so looking up or down at the point does not change the
 			// angle used.
