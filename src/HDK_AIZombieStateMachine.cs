@@ -592,7 +592,7 @@ public class HDK_AIZombieStateMachine : HDK_AIStateMachine
 	/// </summary>
 	public override void TakeDamage(Vector3 position, Vector3 force, int damage, Rigidbody bodyPart, int hitDirection = 0)
 	{
-		_health = 0;
+		shouldRagdoll = false;
 
 		if (_useDeadAnimation == true)
 		{
@@ -645,8 +645,6 @@ public class HDK_AIZombieStateMachine : HDK_AIStateMachine
 
         if (bodyPart != null)
         {
-            shouldRagdoll = true;
-
             if (bodyPart.CompareTag("Upper Body"))
             {
                 _upperBodyDamage += damage;

@@ -175,28 +175,37 @@ namespace Game.Tests
 
             Z.TakeDamage(O, O, 30, Part(Scene.Spine));
             Z.TakeDamage(O, O, 95, Part(Scene.LeftFoot));
+            Z.TakeDamage(O, O, 80, Part(Scene.Head));
             P.transform.position = At(-10f);
             Engine.Run(0.1f);
-            Assert.Equal(new[] { "100 %", "30 %", "95 %" }, System.Array.ConvertAll(texts, t => t.text));
+            Assert.Equal(new[] { "80 %", "30 %", "95 %" }, System.Array.ConvertAll(texts, t => t.text));
             Assert.Equal(new[] { Color.red, Color.black, Color.red }, System.Array.ConvertAll(texts, t => t.color));
-            // Knocked down (Dead) and out of range: both fades run, 4 per second.
-            Assert.Equal(shown - 0.1f * 4f, group.alpha, 3);
+            // Out of range: the canvas fades at 2 per second.
+            Assert.Equal(shown - 0.1f * 2f, group.alpha, 3);
         }
 
         [Fact]
-        public void Damage_BodyPartHitKnocksDownAndRoutesDamageByTag()
+        public void Damage_PartHitsReactBySideLowerBodyRagdollsAliveAndHeadDamageWhileDownKnocksDown()
         {
             var down = Record(MessageID.Enemy.KnockedDown);
-            Start().Zombie.TakeDamage(O, At(-5f), 30, Part(Scene.Spine));
+            Start().Zombie.TakeDamage(O, O, 30, Part(Scene.Spine));
+            Assert.True(Anim.GetTrigger("Hit") && !Ragdolled);
+            Assert.Equal((5, 30, 100), (I("HitType"), I("Upper Body Damage"), Z.health));
+            Z.TakeDamage(O, O, 10, Part(Scene.Head), -1);
+            Assert.Equal((3, 100), (I("HitType"), Z.health));
+
+            Z.TakeDamage(O, At(-5f), 10, Part(Scene.LeftFoot));
             Engine.Tick();
             Assert.True(Ragdolled);
-            Assert.Equal((-5f, 3, 30), (Part(Scene.Spine).velocity.z, I("State"), I("Upper Body Damage")));
+            Assert.Equal((-5f, 0, 10, 100), (Part(Scene.LeftFoot).velocity.z, I("State"), I("Lower Body Damage"), Z.health));
+            Z.TakeDamage(O, At(-1f), 100, Part(Scene.Head));
+            Assert.Equal((0f, 0, 1), (Part(Scene.Head).velocity.z, Z.health, down.Count));
 
-            Z.TakeDamage(O, At(-1f), 40, Part(Scene.Head));
-            Z.TakeDamage(O, O, 89, Part(Scene.LeftFoot));
-            Assert.Equal((0f, 89, false), (Part(Scene.Head).velocity.z, I("Lower Body Damage"), Anim.GetBool("Crawling")));
-            Z.TakeDamage(O, O, 1, Part(Scene.LeftFoot));
-            Assert.True(Anim.GetBool("Crawling") && Z.isCrawling && down.Count == 4);
+            Engine.Run(12f);
+            Z.TakeDamage(O, O, 10, Part(Scene.Spine));
+            Assert.True(Anim.GetTrigger("Hit") && !Ragdolled);
+            Z.TakeDamage(O, O, 80, Part(Scene.LeftFoot));
+            Assert.True(Ragdolled && Anim.GetBool("Crawling") && Z.isCrawling);
         }
 
         [Fact]

@@ -163,24 +163,20 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Player_AttackFiresOnlyACurrentGunWhoseShotAtTheSpineKnocksTheZombieDownUntilItGetsUp()
+        public void Player_AttackFiresOnlyACurrentGunWhoseShotAtTheSpineHitsTheZombie()
         {
             Start();
-            var down = Record(MessageID.Enemy.KnockedDown);
+            var zombie = Scene.Zombie.animator;
             var camera = P.Camera.transform;
             camera.rotation = Quaternion.LookRotation(Scene.Spine.position - camera.position);
             P.Attack();
-            Assert.Equal(100, Scene.Zombie.health);
+            Assert.False(zombie.GetTrigger("Hit"));
 
             P.WeaponManager.currentGun = Scene.Gun;
             Scene.Gun.SetActive(true);
             P.Attack();
-            Assert.True(!Scene.Enemy.Animator.enabled && !Scene.Spine.GetComponent<Rigidbody>().isKinematic);
-            Assert.Single(down);
-
-            Engine.Run(12f);
-            Assert.True(Scene.Zombie.health == 100 && Scene.Enemy.Animator.enabled && Scene.Enemy.NavMeshAgent.enabled);
-            Assert.Equal(new Vector3(0f, 0f, 10f), Scene.Enemy.Position);
+            Assert.True(zombie.GetTrigger("Hit") && zombie.enabled);
+            Assert.Equal((25, 100), (zombie.GetInteger("Upper Body Damage"), Scene.Zombie.health));
         }
 
         [Fact]
