@@ -920,7 +920,7 @@ public class HDK_AIZombieStateMachine : HDK_AIStateMachine
 
                 _ragdollHeadPosition = _animator.GetBoneTransform(HumanBodyBones.Head).position;
                 _ragdollFeetPosition = (_animator.GetBoneTransform(HumanBodyBones.LeftFoot).position + _animator.GetBoneTransform(HumanBodyBones.RightFoot).position) * 0.5f;
-                _ragdollHipPosition = _rootBone.position;
+                if (_rootBone != null) _ragdollHipPosition = _rootBone.position;
                 _animator.enabled = true;
 
                 if (_rootBone != null)
@@ -962,7 +962,7 @@ public class HDK_AIZombieStateMachine : HDK_AIStateMachine
 		{
 			if (Time.time <= _ragdollEndTime + _mecanimTransitionTime)
 			{
-				Vector3 vector = _ragdollHipPosition - this._rootBone.position;
+				Vector3 vector = _rootBone != null ? _ragdollHipPosition - this._rootBone.position : Vector3.zero;
 				Vector3 b = transform.position + vector;
 
 				// The ray starts 0.25 above so ground level with the hip is still found. The

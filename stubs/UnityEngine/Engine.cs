@@ -63,6 +63,7 @@ namespace UnityEngine
                 var top = m_Stack.Peek();
                 if (!top.MoveNext())
                 {
+                    if (IsDone) return;
                     m_Stack.Pop();
                     continue;
                 }

@@ -52,6 +52,9 @@ namespace Game.Gameplay
 				rigidbody.useGravity = true;
 			}
 
+			if (data.ForcePoint == null)
+				return;
+
 			// The direction runs from the object toward ForcePoint, so the impulse pushes the prop
 			// toward that point with magnitude Force.
 			var dir = (data.ForcePoint.position - data.GameObject.transform.position).normalized;
@@ -66,12 +69,12 @@ namespace Game.Gameplay
 				var data = Data[i];
 
 				if (data.ForcePoint == null)
-					return;
+					continue;
 
 				GizmoUtils.DrawWireSphere( data.ForcePoint.position, 0.1f, Color.red );
 
 				if (data.GameObject == null)
-					return;
+					continue;
 
 				GizmoUtils.DrawArrowForGizmo(
 					data.GameObject.transform.position,

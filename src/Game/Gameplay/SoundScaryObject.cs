@@ -89,6 +89,7 @@ namespace Game.Gameplay
 			SoundData data = GetNextSound();
 			if (data == null)
 			{
+				yield return null;
 				ForceStop();
 				yield break;
 			}
