@@ -28,6 +28,9 @@ public class HDK_AIState : MonoBehaviour
 	/// </summary>
 	public static float FindSignedAngle(Vector3 fromVector, Vector3 toVector)
 	{
+		fromVector.y = 0f;
+		toVector.y = 0f;
+
 		float angle = Vector3.Angle(fromVector, toVector);
 
 		return angle * Mathf.Sign(Vector3.Cross(fromVector, toVector).y);

@@ -777,10 +777,7 @@ public class HDK_AIZombieStateMachine : HDK_AIStateMachine
 
 			_boneControlType = AIBoneControlType.Ragdoll;
 
-            if (_health <= 0)
-            {
-                SetReanimation();
-            }
+            SetReanimation();
 		}
 	}
 

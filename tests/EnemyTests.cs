@@ -185,23 +185,29 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Damage_PartHitsReactBySideLowerBodyRagdollsAliveAndHeadDamageWhileDownKnocksDown()
+        public void Damage_PartHitsReactByFrontOrSideLowerBodyKnocksDownUntilGetUpAndHeadDamageWhileDownCounts()
         {
             var down = Record(MessageID.Enemy.KnockedDown);
-            Start().Zombie.TakeDamage(O, O, 30, Part(Scene.Spine));
+            // Head-on hits on the front face, well above the zombie's root.
+            Start().Zombie.TakeDamage(Scene.Spine.position + At(-0.15f), O, 30, Part(Scene.Spine));
             Assert.True(Anim.GetTrigger("Hit") && !Ragdolled);
             Assert.Equal((5, 30, 100), (I("HitType"), I("Upper Body Damage"), Z.health));
+            Z.TakeDamage(Scene.Head.position + At(-0.15f), O, 10, Part(Scene.Head));
+            Assert.Equal((2, 100), (I("HitType"), Z.health));
             Z.TakeDamage(O, O, 10, Part(Scene.Head), -1);
-            Assert.Equal((3, 100), (I("HitType"), Z.health));
+            Assert.Equal(3, I("HitType"));
 
             Z.TakeDamage(O, At(-5f), 10, Part(Scene.LeftFoot));
             Engine.Tick();
             Assert.True(Ragdolled);
             Assert.Equal((-5f, 0, 10, 100), (Part(Scene.LeftFoot).velocity.z, I("State"), I("Lower Body Damage"), Z.health));
-            Z.TakeDamage(O, At(-1f), 100, Part(Scene.Head));
-            Assert.Equal((0f, 0, 1), (Part(Scene.Head).velocity.z, Z.health, down.Count));
+            Z.TakeDamage(O, At(-1f), 25, Part(Scene.Head));
+            Z.TakeDamage(O, At(-1f), 25, Part(Scene.Head));
+            Assert.Equal((0f, 50), (Part(Scene.Head).velocity.z, Z.health));
+            Assert.Equal(new object[] { 10f }, down);
 
             Engine.Run(12f);
+            Assert.True(!Ragdolled && Z.health == 100 && I("State") == (int)AIStateType.Alerted);
             Z.TakeDamage(O, O, 10, Part(Scene.Spine));
             Assert.True(Anim.GetTrigger("Hit") && !Ragdolled);
             Z.TakeDamage(O, O, 80, Part(Scene.LeftFoot));
