@@ -85,7 +85,7 @@ public class HDK_AIZombieStateMachine : HDK_AIStateMachine
 	/// Layers hit by the downward ray that finds ground under the ragdoll hip when getting up.
 	/// </summary>
 	[SerializeField]
-	private LayerMask _geometryLayers = (LayerMask)0;
+	private LayerMask _geometryLayers = 0;
 
 	/// <summary>
 	/// Minimum seconds between taunts, enforced in GetIsTauntReady.
@@ -427,9 +427,9 @@ public class HDK_AIZombieStateMachine : HDK_AIStateMachine
 
         // Having a "Dead" parameter selects the dead-animation path over ragdoll in Kill and
         // TakeDamage.
-        _useDeadAnimation = Array.Exists(animator.parameters, (obj) => obj.name == "Dead");
+        _useDeadAnimation = Array.Exists(animator.parameters, (parameter) => parameter.name == "Dead");
 
-		canTaunt = Array.Exists(animator.parameters, (obj) => obj.name == "Taunt");
+		canTaunt = Array.Exists(animator.parameters, (parameter) => parameter.name == "Taunt");
 
         Player = GameObject.Find("Player");
     }
@@ -760,11 +760,11 @@ public class HDK_AIZombieStateMachine : HDK_AIStateMachine
 				_collider.enabled = false;
 			}
 
-			foreach (Rigidbody bodyPart2 in _bodyParts)
+			foreach (Rigidbody part in _bodyParts)
 			{
-				if (bodyPart2)
+				if (part)
 				{
-					bodyPart2.isKinematic = false;
+					part.isKinematic = false;
 				}
 			}
 
@@ -959,22 +959,21 @@ public class HDK_AIZombieStateMachine : HDK_AIStateMachine
 		{
 			if (Time.time <= _ragdollEndTime + _mecanimTransitionTime)
 			{
-				Vector3 vector = _rootBone != null ? _ragdollHipPosition - this._rootBone.position : Vector3.zero;
-				Vector3 b = transform.position + vector;
+				Vector3 hipOffset = _rootBone != null ? _ragdollHipPosition - this._rootBone.position : Vector3.zero;
+				Vector3 groundPosition = transform.position + hipOffset;
 
 				// The ray starts 0.25 above so ground level with the hip is still found. The
 				// highest hit that is not this zombie wins, then it is snapped to the navmesh
 				// within 25 units.
-				RaycastHit[] array = Physics.RaycastAll(b + Vector3.up * 0.25f, Vector3.down, float.MaxValue, (int)_geometryLayers);
+				RaycastHit[] groundHits = Physics.RaycastAll(groundPosition + Vector3.up * 0.25f, Vector3.down, float.MaxValue, _geometryLayers);
 
-				b.y = float.MinValue;
+				groundPosition.y = float.MinValue;
 
-				foreach (RaycastHit raycastHit in array)
+				foreach (RaycastHit raycastHit in groundHits)
 				{
 					if (!raycastHit.transform.IsChildOf(this.transform))
 					{
-						float y = raycastHit.point.y;
-						b.y = Mathf.Max(y, b.y);
+						groundPosition.y = Mathf.Max(raycastHit.point.y, groundPosition.y);
 					}
 				}
 
@@ -986,44 +985,44 @@ public class HDK_AIZombieStateMachine : HDK_AIStateMachine
 					baseOffset.y = _navAgent.baseOffset;
 				}
 
-				if (NavMesh.SamplePosition(b, out navMeshHit, 25, -1))
+				if (NavMesh.SamplePosition(groundPosition, out navMeshHit, 25, NavMesh.AllAreas))
 				{
 					transform.position = navMeshHit.position + baseOffset;
 				}
 				else
 				{
-					transform.position = b + baseOffset;
+					transform.position = groundPosition + baseOffset;
 				}
 
 				// Turns only around the vertical axis so the animated feet-to-head direction
 				// matches the ragdoll's.
-				Vector3 to = this._ragdollHeadPosition - this._ragdollFeetPosition;
-				to.y = 0f;
+				Vector3 ragdollFeetToHead = this._ragdollHeadPosition - this._ragdollFeetPosition;
+				ragdollFeetToHead.y = 0f;
 
-				Vector3 vector2 = 0.5f * (this._animator.GetBoneTransform(HumanBodyBones.LeftFoot).position + this._animator.GetBoneTransform(HumanBodyBones.RightFoot).position);
-				Vector3 vector3 = this._animator.GetBoneTransform(HumanBodyBones.Head).position - vector2;
-				vector3.y = 0f;
+				Vector3 animatedFeetPosition = 0.5f * (this._animator.GetBoneTransform(HumanBodyBones.LeftFoot).position + this._animator.GetBoneTransform(HumanBodyBones.RightFoot).position);
+				Vector3 animatedFeetToHead = this._animator.GetBoneTransform(HumanBodyBones.Head).position - animatedFeetPosition;
+				animatedFeetToHead.y = 0f;
 
-				this.transform.rotation *= Quaternion.FromToRotation(vector3.normalized, to.normalized);
+				this.transform.rotation *= Quaternion.FromToRotation(animatedFeetToHead.normalized, ragdollFeetToHead.normalized);
 			}
 
 			// Weight is 0 until the transition time passes, then rises linearly. With a 1.5 s
 			// blend, 0.85 s after the end gives (0.85 - 0.1) / 1.5 = 0.5. Only the root bone's
 			// position is lerped; the other bones only rotate.
-			float max = Mathf.Clamp01((Time.time - _ragdollEndTime - _mecanimTransitionTime) / _reanimationBlendTime);
+			float blendWeight = Mathf.Clamp01((Time.time - _ragdollEndTime - _mecanimTransitionTime) / _reanimationBlendTime);
 			
 			foreach (BodyPartSnapshot snapShot in this._bodyPartSnapShots)
 			{
 				if (snapShot.transform == this._rootBone)
 				{
-					snapShot.transform.position = Vector3.Lerp(snapShot.position, snapShot.transform.position, max);
+					snapShot.transform.position = Vector3.Lerp(snapShot.position, snapShot.transform.position, blendWeight);
 				}
-				snapShot.transform.rotation = Quaternion.Slerp(snapShot.rotation, snapShot.transform.rotation, max);
+				snapShot.transform.rotation = Quaternion.Slerp(snapShot.rotation, snapShot.transform.rotation, blendWeight);
 			}
 
 			// Clamp01 returns exactly 1 once the blend time has passed, so the equality test is
 			// reached.
-			if (max == 1)
+			if (blendWeight == 1)
 			{
 				_boneControlType = AIBoneControlType.Animated;
 
@@ -1127,29 +1126,27 @@ public class HDK_AIZombieStateMachine : HDK_AIStateMachine
             return;
         }
 
-        Vector3 vector = player.TargetPosition - this.eyes.position;
+        Vector3 toPlayer = player.TargetPosition - this.eyes.position;
         
-        float distance = vector.magnitude;
+        float distance = toPlayer.magnitude;
 
-        bool isInAttackRange = (distance <= _autoDetectRange);
+        bool isInDetectRange = (distance <= _autoDetectRange);
 
-        if (isInAttackRange == false)
+        if (isInDetectRange == false)
         {
             return;
         }
 
         RaycastHit raycastHit;
 
-        bool isFind = Physics.SphereCast(this.eyes.position, 0.1f, vector.normalized, out raycastHit, vector.magnitude, layerMask, QueryTriggerInteraction.Ignore);
+        bool isHit = Physics.SphereCast(this.eyes.position, 0.1f, toPlayer.normalized, out raycastHit, toPlayer.magnitude, layerMask, QueryTriggerInteraction.Ignore);
 
-        if (isFind == false)
+        if (isHit == false)
         {
             return;
         }
 
-        bool comparisonResult = raycastHit.collider.CompareTag("Player");
-
-        if (comparisonResult == false)
+        if (raycastHit.collider.CompareTag("Player") == false)
         {
             return;
         }

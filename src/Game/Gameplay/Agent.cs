@@ -27,7 +27,7 @@ namespace Game.Gameplay
         /// <summary>
         /// Agent is spawned and game is running
         /// </summary>
-        public bool IsSpawnedAndReady => GetIsSpawnedAndReadey();
+        public bool IsSpawnedAndReady => GetIsSpawnedAndReady();
 
         public Animator Animator { get; private set; }
 
@@ -174,9 +174,9 @@ namespace Game.Gameplay
         {
             // Unlike Spawn, this does not call ResetAgent or store the new spawn point; subclasses
             // restore their own state in OnRespawn.
-            foreach(var agent in m_Components)
+            foreach(var component in m_Components)
             {
-                agent.Respawn(this);
+                component.Respawn(this);
             }
 
             OnRespawn(spawnPoint);
@@ -291,13 +291,11 @@ namespace Game.Gameplay
         /// True only while a director is set, its game is running and Spawn has finished without a
         /// Despawn after it.
         /// </summary>
-        private bool GetIsSpawnedAndReadey()
+        private bool GetIsSpawnedAndReady()
         {
-            var readOnlySpawned = true;
-
             return GameplayDirector != null
                 && GameplayDirector.IsGameRunning
-                && IsSpawned == readOnlySpawned;
+                && IsSpawned;
         }
 
         private void PlayDeathSound()

@@ -25,7 +25,7 @@ namespace Game.Gameplay
         private float m_VolumeMax;
         private float m_ToVolume;
         private float m_VolumeCheckTime;
-        private float m_FadeOutSpeed = 1f;
+        private float m_FadeSpeed = 1f;
 
         protected override void OnInitialize(Agent agent)
         {
@@ -85,7 +85,7 @@ namespace Game.Gameplay
             var sign = toVolume > Audio.volume ? 1f : -1f;
             // The volume moves linearly, at up to 1 unit per second, and may overshoot the target
             // by one frame's step before turning back.
-            Audio.volume = Mathf.Clamp(Audio.volume + m_FadeOutSpeed * Time.deltaTime * sign, 0f, m_VolumeMax);
+            Audio.volume = Mathf.Clamp(Audio.volume + m_FadeSpeed * Time.deltaTime * sign, 0f, m_VolumeMax);
         }
 
         /// <summary>

@@ -70,8 +70,7 @@ namespace Game.Gameplay
             var box = GetComponent<BoxCollider>();
             // Colour channels are 0..1, so 255 saturates to full yellow.
             Gizmos.color = new Color(255f, 255f, 0f, 0.25f);
-            var matrix = Matrix4x4.TRS(transform.position, transform.rotation, transform.lossyScale);
-            Gizmos.matrix = matrix;
+            Gizmos.matrix = Matrix4x4.TRS(transform.position, transform.rotation, transform.lossyScale);
             Gizmos.DrawCube(box.center, box.size);
         }
     }

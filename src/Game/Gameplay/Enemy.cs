@@ -76,7 +76,7 @@ namespace Game.Gameplay
                 return;
             }
 
-            var isWarpCompleted = NavMeshAgent.Warp(navMeshHit.position);
+            NavMeshAgent.Warp(navMeshHit.position);
             // The transform is also moved so that the object and its NavMeshAgent agree on the
             // same position.
             NavMeshAgent.transform.position = navMeshHit.position;

@@ -26,9 +26,9 @@ namespace Game.Gameplay
             m_IsEnterReported = false;
             IsPlayerInside = true;
             
-            if (IsBLockedByInteraction()) return;
+            if (IsBlockedByInteraction()) return;
 
-            ReportHitZoneEnter();
+            ReportHintZoneEnter();
         }
 
         protected override void OnTriggerExit(Collider other)
@@ -41,7 +41,7 @@ namespace Game.Gameplay
             
             // An exit while blocked sends nothing, so the exit matches only an enter that was
             // sent.
-            if (IsBLockedByInteraction()) return;
+            if (IsBlockedByInteraction()) return;
 
             Messages.Send(MessageID.Hint.ZoneExit, this, null);
         }
@@ -55,20 +55,19 @@ namespace Game.Gameplay
             // update after the interaction finishes.
             if (m_IsEnterReported) return;
 
-            if (IsBLockedByInteraction()) return;
+            if (IsBlockedByInteraction()) return;
 
-            ReportHitZoneEnter();
+            ReportHintZoneEnter();
         }
 
-        private bool IsBLockedByInteraction()
+        private bool IsBlockedByInteraction()
         {
             if (m_FinishedInteraction == null) return false;
 
-            var blocked = !m_FinishedInteraction.IsFinished;
-            return blocked;
+            return !m_FinishedInteraction.IsFinished;
         }
 
-        private void ReportHitZoneEnter()
+        private void ReportHintZoneEnter()
         {
             Messages.Send(MessageID.Hint.ZoneEnter, this, null);
             m_IsEnterReported = true;

@@ -43,11 +43,7 @@ namespace Game.Gameplay
 
 		protected override bool GetIsActivationReady()
 		{
-			const bool UPDATED_STATE = true;
-
-			bool result = true;
-			result &= base.GetIsActivationReady();
-			if (!result)
+			if (!base.GetIsActivationReady())
 				return false;
 
 			OpenableInteractiveObject openable = m_Interaction as OpenableInteractiveObject;
@@ -57,7 +53,7 @@ namespace Game.Gameplay
 			// A Close scare is ready only while the door is open, and an Open scare only while it
 			// is closed, so the action always changes the door's state.
 			if (m_OpenType == EOpenActionType.Close)
-				return openable.IsOpen == UPDATED_STATE;
+				return openable.IsOpen;
 
 			if (m_OpenType == EOpenActionType.Open)
 				return openable.IsOpen == false;

@@ -100,8 +100,8 @@ namespace Game.Gameplay
                 var toObject = interactiveObject.Position - cameraPosition;
                 if (toObject.sqrMagnitude > m_ScanDistanceSqr) continue;
 
-                var isPlayerBack = Vector3.Dot(cameraDirection, toObject) < 0f;
-                if (isPlayerBack) continue;
+                var isBehindCamera = Vector3.Dot(cameraDirection, toObject) < 0f;
+                if (isBehindCamera) continue;
                 
                 m_ObjectsToCheck.Clear();
 
@@ -160,8 +160,8 @@ namespace Game.Gameplay
 				return;
 			}
 
-            var isBack = Vector3.Dot(cameraDirection, toObject) < 0f;
-            if (isBack)
+            var isBehindCamera = Vector3.Dot(cameraDirection, toObject) < 0f;
+            if (isBehindCamera)
             {
                 CleanActiveInteraction();
                 return;
@@ -214,8 +214,8 @@ namespace Game.Gameplay
             
             for (var i = 0; i < count; i++)
             {
-                var raycast = m_Hits[i];
-                var colliderObject = raycast.collider.gameObject;
+                var hit = m_Hits[i];
+                var colliderObject = hit.collider.gameObject;
                 var interactiveObject = colliderObject.GetComponent<InteractiveObject>();
                 // The component may sit on the collider's parent, so only one level up is checked.
                 if (interactiveObject == null && colliderObject.transform.parent != null) interactiveObject = colliderObject.transform.parent.GetComponent<InteractiveObject>();
@@ -308,7 +308,7 @@ namespace Game.Gameplay
             var camera = m_Player.Camera;
             var cameraPosition = camera.transform.position;
             var cameraDirection = camera.transform.forward;
-            var isOk = false;
+            var isNearCollectable = false;
 
             for (var i = 0; i < interactiveObjects.SafeCount(); i++)
             {
@@ -323,10 +323,10 @@ namespace Game.Gameplay
 
                 if (toObject.magnitude > m_PickupZoneDistance) continue;
 
-                var isPlayerBack = Vector3.Dot(cameraDirection, toObject) < 0f;
-                if (isPlayerBack) continue;
+                var isBehindCamera = Vector3.Dot(cameraDirection, toObject) < 0f;
+                if (isBehindCamera) continue;
 
-                isOk = true;
+                isNearCollectable = true;
                 // The first match in list order wins and is kept so the Leave message can name it.
                 m_LastCollectable = interactiveObject;
 
@@ -334,17 +334,17 @@ namespace Game.Gameplay
             }
 
             // Only the transition is reported. Staying inside or outside sends nothing.
-            if (isOk && !m_IsInPickupZone)
+            if (isNearCollectable && !m_IsInPickupZone)
             {
                 Messages.Send(MessageID.InteractiveObject.PickupZoneEnter, this, m_LastCollectable);
             }
-            else if (!isOk && m_IsInPickupZone)
+            else if (!isNearCollectable && m_IsInPickupZone)
             {
                 Messages.Send(MessageID.InteractiveObject.PickupZoneLeave, this, m_LastCollectable);
                 m_LastCollectable = null;
             }
 
-            m_IsInPickupZone = isOk;
+            m_IsInPickupZone = isNearCollectable;
         }
     }   
 }

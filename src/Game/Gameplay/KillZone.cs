@@ -79,8 +79,7 @@ namespace Game.Gameplay
         {
             var box = GetComponent<BoxCollider>();
             Gizmos.color = new Color(255f, 0f, 0f, 0.25f);
-            var matrix = Matrix4x4.TRS(transform.position, transform.rotation, transform.lossyScale);
-            Gizmos.matrix = matrix;
+            Gizmos.matrix = Matrix4x4.TRS(transform.position, transform.rotation, transform.lossyScale);
             Gizmos.DrawCube(box.center, box.size);
         }
     }

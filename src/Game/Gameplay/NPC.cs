@@ -232,9 +232,7 @@ namespace Game.Gameplay
             }
 
             // Like Enemy.TeleportTo, but no link in progress is completed first.
-            var isWarpCompleted = false;
-
-            isWarpCompleted = NavMeshAgent.Warp(navMeshHit.position);
+            NavMeshAgent.Warp(navMeshHit.position);
 
             transform.position = navMeshHit.position;
 

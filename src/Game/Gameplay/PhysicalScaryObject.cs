@@ -37,9 +37,9 @@ namespace Game.Gameplay
 			if (data.GameObject == null)
 				return;
 
-			var hangingTrap = data.GameObject.GetComponent<HangingNoiseMakingItem>();
-			if (hangingTrap != null)
-				hangingTrap.ForceActivation( playerCollider );
+			var hangingItem = data.GameObject.GetComponent<HangingNoiseMakingItem>();
+			if (hangingItem != null)
+				hangingItem.ForceActivation( playerCollider );
 
 			Rigidbody rigidbody = data.GameObject.GetComponent<Rigidbody>();
 			if (rigidbody == null)

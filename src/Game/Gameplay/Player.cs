@@ -336,24 +336,22 @@ namespace Game.Gameplay
 
         private IEnumerator ForceLookAt(Transform toTransform)
         {
-            // True once the heading is within 10 degrees of the enemy; the name does not match its
-            // meaning.
-            bool outsideRotation = false;
+            // True once the heading is within 10 degrees of the enemy.
+            bool isFacingTarget = false;
             // The turn lasts at most 1 second even if the 10 degree threshold is never reached.
             float remainingTime = 1f;
 
             Vector3 toTransformDir = toTransform.position - this.transform.position;
-            float toTransformAngle = Vector3.Angle(this.Forward.normalized, toTransformDir);
             
             // Reset the player camera to avoid any weird rotation effect.
             ResetPlayerCamera();
 
-            while (!outsideRotation && remainingTime > 0f)
+            while (!isFacingTarget && remainingTime > 0f)
             {
                 this.transform.rotation = RotateToDirection(toTransformDir, Time.deltaTime);
                 float theta = Vector3.Angle(this.Forward.To2D(), toTransformDir.To2D());
 
-                outsideRotation = theta < 10f;
+                isFacingTarget = theta < 10f;
                 remainingTime -= Time.deltaTime;
                 yield return null;
             }
@@ -375,10 +373,9 @@ namespace Game.Gameplay
         private Quaternion RotateToDirection(Vector3 targetDir, float deltaTime)
         {
             Quaternion currentForward = Quaternion.LookRotation(this.transform.forward.To2D());
-            Quaternion spawnPointForward = Quaternion.LookRotation(targetDir.To2D());
+            Quaternion targetRotation = Quaternion.LookRotation(targetDir.To2D());
             // The lerp factor 10*deltaTime closes about 1/6 of the gap per frame at 60 fps.
-            Quaternion targetForward = Quaternion.Lerp(currentForward, spawnPointForward, 10f * deltaTime);
-            return targetForward;
+            return Quaternion.Lerp(currentForward, targetRotation, 10f * deltaTime);
 
         }
 

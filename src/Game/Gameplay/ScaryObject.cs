@@ -79,9 +79,9 @@ namespace Game.Gameplay
 
 		public bool IsExpired
 		{
-			// Only timed objects can expire: m_EndTime counts down from m_Duration to zero or
+			// Only timed objects can expire: m_RemainingTime counts down from m_Duration to zero or
 			// below.
-			get { return (m_Duration > 0f) && (m_EndTime <= 0f); }
+			get { return (m_Duration > 0f) && (m_RemainingTime <= 0f); }
 		}
 
 		[SerializeField]
@@ -119,7 +119,7 @@ namespace Game.Gameplay
 
 		int					m_MaxActivations;
 		int					m_CurrentActivations;
-		float				m_EndTime;
+		float				m_RemainingTime;
 		Trigger[]			m_Triggers;
 
 
@@ -146,23 +146,22 @@ namespace Game.Gameplay
 				return false;
 
 			m_CurrentActivations++;
-			// m_EndTime holds the remaining seconds, counted down in OnUpdate, not an absolute
-			// time.
-			m_EndTime = m_Duration;
+			// Counted down in OnUpdate.
+			m_RemainingTime = m_Duration;
 
 			OnActivate( collider );
 
-			var player = GameplayDirector.AudioManager.Scary;
+			var scarySource = GameplayDirector.AudioManager.Scary;
 			// PlayDelayed replaces the shared source's clip, so a delayed sound cuts off whatever
 			// that source was playing.
 			if (m_SoundDelay <= 0f)
 			{
-				player.PlayOneShot( m_ActivationSound );
+				scarySource.PlayOneShot( m_ActivationSound );
 			}
 			else
 			{
-				player.clip = m_ActivationSound;
-				player.PlayDelayed( m_SoundDelay );
+				scarySource.clip = m_ActivationSound;
+				scarySource.PlayDelayed( m_SoundDelay );
 			}
 
 			if (m_Breathing.Duration != 0f)
@@ -184,7 +183,7 @@ namespace Game.Gameplay
 
 		public void Deactivate()
 		{
-			m_EndTime = 0f;
+			m_RemainingTime = 0f;
 			OnDeactivate();
 		}
 
@@ -236,10 +235,10 @@ namespace Game.Gameplay
 		{
 			base.OnUpdate();
 
-			if (m_EndTime <= 0)
+			if (m_RemainingTime <= 0)
 				return;
 
-			m_EndTime -= Time.deltaTime;
+			m_RemainingTime -= Time.deltaTime;
 		}
 
 		protected virtual void OnTriggerActivatorEnter( Trigger trigger, Collider other )
@@ -283,15 +282,15 @@ namespace Game.Gameplay
 
 			// The check is horizontal only, so looking up or down at the point does not change the
 			// angle used.
-			Vector3 dirA = m_LookAt.position.To2D() - cameraPosition.To2D();
+			Vector3 toLookAt = m_LookAt.position.To2D() - cameraPosition.To2D();
 
 			const float HALF_ANGLE = 0.7f;
 			const float HALF_ANGLE_DIR = 0.5f;
-			float cosAngle = Vector3.Dot( cameraDirection.normalized, dirA.normalized );
+			float cosAngle = Vector3.Dot( cameraDirection.normalized, toLookAt.normalized );
 			// The player counts as looking when the cosine is at least 0.7 (about 45 degrees off
 			// the point), or 0.5 (60 degrees) in direction-only mode.
-			bool isLooking = cosAngle < (m_IsDirectionOnly ? HALF_ANGLE_DIR : HALF_ANGLE );
-			return !isLooking;
+			bool isLookingAway = cosAngle < (m_IsDirectionOnly ? HALF_ANGLE_DIR : HALF_ANGLE );
+			return !isLookingAway;
 		}
 
 		void OnDrawGizmos()

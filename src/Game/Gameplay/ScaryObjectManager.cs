@@ -104,17 +104,17 @@ namespace Game.Gameplay
 
 			for (int i = 0; i < m_ScaryObjects.SafeCount(); i++)
 			{
-				var obj = m_ScaryObjects[i];
-				if (obj.IsSelfActivation)
+				var scaryObject = m_ScaryObjects[i];
+				if (scaryObject.IsSelfActivation)
 					continue;
 
-				if (!obj.IsInRange( GameplayDirector.Player.Position ))
+				if (!scaryObject.IsInRange( GameplayDirector.Player.Position ))
 					continue;
 
-				if (!obj.IsActivationReady)
+				if (!scaryObject.IsActivationReady)
 					continue;
 
-				obj.Activate();
+				scaryObject.Activate();
 				// At most one scare fires per scan, even if Activate returned false.
 				break;
 			}
@@ -129,7 +129,7 @@ namespace Game.Gameplay
 			m_ScaryObjects.Shuffle();
 		}
 
-		bool IsEnemyInSafeDistance( ScaryObject obj )
+		bool IsEnemyInSafeDistance( ScaryObject scaryObject )
 		{
 			Enemy enemy = GameplayDirector.SpawnManager.Enemy;
 			if (!enemy.isActiveAndEnabled)
@@ -138,7 +138,7 @@ namespace Game.Gameplay
 			if (!enemy.IsAlive)
 				return true;
 
-			ScaryObject.EnemyCondition condition = obj.EnemyConditions;
+			ScaryObject.EnemyCondition condition = scaryObject.EnemyConditions;
 			if ((condition.MinDistance <= 0f) && !condition.IsDifferentFloor)
 				return true;
 
@@ -148,8 +148,8 @@ namespace Game.Gameplay
 			Vector3 enemyPosition = enemy.Position;
 			Vector3 playerPosition = GameplayDirector.SpawnManager.Player.Position;
 
-			float zDiff = Mathf.Abs( (enemyPosition - playerPosition).y );
-			if (condition.IsDifferentFloor && (zDiff < YDELTA))
+			float heightDiff = Mathf.Abs( (enemyPosition - playerPosition).y );
+			if (condition.IsDifferentFloor && (heightDiff < YDELTA))
 				return false;
 
 			float dist = Vector3.Distance( enemyPosition, GameplayDirector.Player.Position );

@@ -98,13 +98,13 @@ namespace Game.Gameplay
 
 			// For example, a 4 s Primary with MixAt 0.25 starts Secondary at 1 s, then waits the
 			// longer of the remaining 3 s and Secondary's length.
-			float firstFrame = data.Primary.length * data.MixAt;
-			yield return new WaitForSeconds( firstFrame );
+			float secondaryDelay = data.Primary.length * data.MixAt;
+			yield return new WaitForSeconds( secondaryDelay );
 
 			m_Audio.PlayOneShot( data.Secondary );
 
-			float secondFrame = Mathf.Max( data.Primary.length - firstFrame, data.Secondary != null ? data.Secondary.length : 0f );
-			yield return new WaitForSeconds( secondFrame );
+			float remainingTime = Mathf.Max( data.Primary.length - secondaryDelay, data.Secondary != null ? data.Secondary.length : 0f );
+			yield return new WaitForSeconds( remainingTime );
 
 			// The cooldown starts only after playback ends. ForceStop clears it instead, so an
 			// interrupted sound can fire again at once.

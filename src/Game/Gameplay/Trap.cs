@@ -40,13 +40,13 @@ namespace Game.Gameplay
 
 		float m_EndTime = 0;
 		Player m_Player = null;
-		GameplayDirector m_Drirector;
+		GameplayDirector m_Director;
 		ReturnToCacheDelegate m_ReturnToCache;
 
 		AudioSource m_AudioSource;
 		Animator m_Animator;
 		int m_AnimParamID = Animator.StringToHash( "activate" );
-		int m_AnimCLipID = Animator.StringToHash( "ArmatureAction" );
+		int m_AnimClipID = Animator.StringToHash( "ArmatureAction" );
 
 		bool m_IsInitialized;
 		bool m_IsFinished;
@@ -58,7 +58,7 @@ namespace Game.Gameplay
 			if (m_IsInitialized)
 				return;
 
-			m_Drirector = director;
+			m_Director = director;
 			m_Animator = GetComponentInChildren<Animator>();
 			m_IsInitialized = true;
 		}
@@ -106,7 +106,7 @@ namespace Game.Gameplay
 			m_Animator.SetBool( m_AnimParamID, false );
 			yield return null;
 
-			m_Animator.Play( m_AnimCLipID, -1, 0f );
+			m_Animator.Play( m_AnimClipID, -1, 0f );
 			yield return null;
 
 			// The trap goes back to the cache before Despawned is raised, so listeners see it
@@ -135,7 +135,7 @@ namespace Game.Gameplay
 
 		GameplayDirector IGameplayObject.GameplayDirector
 		{
-			get { return m_Drirector; }
+			get { return m_Director; }
 		}
 
 		void IGameplayObject.Initialize( GameplayDirector director )

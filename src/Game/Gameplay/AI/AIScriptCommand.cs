@@ -4,7 +4,7 @@ namespace Game.Gameplay.AI
 {
     public abstract class AIScriptCommand
     {
-        protected float m_Duration;
+        protected float m_RemainingTime;
 
         public abstract ECommandType Type { get; }
         public bool IsFinished { get; protected set; }
@@ -28,9 +28,9 @@ namespace Game.Gameplay.AI
             if (this.Data.Duration < 0.0f)
                 return;
 
-            m_Duration -= Time.deltaTime;
+            m_RemainingTime -= Time.deltaTime;
 
-            if (m_Duration <= 0f)
+            if (m_RemainingTime <= 0f)
                 IsFinished = true;
         }
 
@@ -49,7 +49,7 @@ namespace Game.Gameplay.AI
         {
             this.Data = data;
             this.IsFinished = false;
-            m_Duration = this.Data.Duration;
+            m_RemainingTime = this.Data.Duration;
             OnActivate();
             PlaySound();
         }

@@ -51,8 +51,8 @@ namespace Game.Gameplay.AI
 
                 if (direction.normalized.magnitude > 0f)
                 {
-                    Quaternion targetRotation1 = Quaternion.LookRotation(direction.normalized);
-                    navAgent.transform.rotation = Quaternion.RotateTowards(navAgent.transform.rotation, targetRotation1, 360f);
+                    Quaternion targetRotation = Quaternion.LookRotation(direction.normalized);
+                    navAgent.transform.rotation = Quaternion.RotateTowards(navAgent.transform.rotation, targetRotation, 360f);
                 }
 
                 distance = Vector3.Distance(navAgent.transform.position, data.endPos);
