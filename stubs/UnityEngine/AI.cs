@@ -19,7 +19,6 @@ namespace UnityEngine.AI
     public struct OffMeshLinkData
     {
         public OffMeshLink offMeshLink { get; internal set; }
-        public Vector3 startPos { get; internal set; }
         public Vector3 endPos { get; internal set; }
     }
 
@@ -199,7 +198,7 @@ namespace UnityEngine.AI
             if (link == null) return;
 
             m_OnLink = true;
-            m_LinkData = new OffMeshLinkData { offMeshLink = link, startPos = link.startTransform.position, endPos = link.endTransform.position };
+            m_LinkData = new OffMeshLinkData { offMeshLink = link, endPos = link.endTransform.position };
             if (autoTraverseOffMeshLink) CompleteOffMeshLink();
         }
 

@@ -19,7 +19,6 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        public float normalizedTime { get; internal set; }
     }
 
     public enum AvatarIKGoal
@@ -84,24 +83,14 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => m_Values[StringToHash(name)] = value;
         public void SetBool(int id, bool value) => m_Values[id] = value;
         public bool GetBool(string name) => Get<bool>(StringToHash(name));
-        public bool GetBool(int id) => Get<bool>(id);
-        public void SetFloat(string name, float value) => m_Values[StringToHash(name)] = value;
         public void SetFloat(int id, float value) => m_Values[id] = value;
         public float GetFloat(string name) => Get<float>(StringToHash(name));
-        public float GetFloat(int id) => Get<float>(id);
-        public void SetInteger(string name, int value) => m_Values[StringToHash(name)] = value;
         public void SetInteger(int id, int value) => m_Values[id] = value;
         public int GetInteger(string name) => Get<int>(StringToHash(name));
-        public int GetInteger(int id) => Get<int>(id);
-        public void SetTrigger(string name) => m_Values[StringToHash(name)] = true;
         public void SetTrigger(int id) => m_Values[id] = true;
 
         // stand-in: whether a trigger is set (nothing consumes triggers here).
         public bool GetTrigger(string name) => Get<bool>(StringToHash(name));
-        public bool GetTrigger(int id) => Get<bool>(id);
-
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) =>
-            Play(StringToHash(stateName), layer, normalizedTime);
 
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) =>
             lastPlayedState = stateNameHash;

@@ -151,8 +151,6 @@ namespace UnityEngine
         private bool m_ActiveSelf = true;
         private Transform m_Transform;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -226,13 +224,6 @@ namespace UnityEngine
             foreach (var c in m_Components)
                 if (!c.m_Destroyed && c is T t) return t;
             return default;
-        }
-
-        public Component GetComponent(Type type)
-        {
-            foreach (var c in m_Components)
-                if (!c.m_Destroyed && type.IsInstanceOfType(c)) return c;
-            return null;
         }
 
         public T[] GetComponents<T>()

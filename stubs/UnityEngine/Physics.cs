@@ -125,9 +125,6 @@ namespace UnityEngine
     public class Collision
     {
         public Collider collider { get; internal set; }
-        public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody { get; internal set; }
     }
 
     public struct RaycastHit
@@ -146,7 +143,6 @@ namespace UnityEngine
 
         private int m_Mask;
 
-        public int value { get => m_Mask; set => m_Mask = value; }
 
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int mask) => new LayerMask { m_Mask = mask };
@@ -353,8 +349,8 @@ namespace UnityEngine
             }
             else if (collisionMessage != null)
             {
-                SendTo(pair.A, collisionMessage, new Collision { collider = pair.B, rigidbody = pair.B.attachedRigidbody });
-                SendTo(pair.B, collisionMessage, new Collision { collider = pair.A, rigidbody = pair.A.attachedRigidbody });
+                SendTo(pair.A, collisionMessage, new Collision { collider = pair.B });
+                SendTo(pair.B, collisionMessage, new Collision { collider = pair.A });
             }
         }
 
