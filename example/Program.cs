@@ -24,7 +24,7 @@ namespace Example
 
             var scene = new Scene();
             var collectable = Scene.Add<CollectableInteractiveObject>("Key", new Vector3(0f, 1f, 1.2f));
-            collectable.gameObject.layer = 8;
+            collectable.gameObject.layer = LayerMask.NameToLayer("Interactive");
             collectable.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
             var trap = Scene.Add<Trap>("Trap", Vector3.zero);
             trap.gameObject.AddComponent<BoxCollider>().isTrigger = true;

@@ -134,7 +134,7 @@ namespace Example
             var enemy = Create("Enemy", EnemySpawns[0].Position);
             enemy.layer = 10;
             var animator = enemy.AddComponent<Animator>();
-            foreach (var name in new[] { "Speed" }) animator.AddParameter(name, AnimatorControllerParameterType.Float);
+            animator.AddParameter("Speed", AnimatorControllerParameterType.Float);
             foreach (var name in new[] { "Seeking", "Attack", "HitType", "Lower Body Damage", "Upper Body Damage", "State", "Taunt" }) animator.AddParameter(name, AnimatorControllerParameterType.Int);
             foreach (var name in new[] { "Feeding", "Crawling" }) animator.AddParameter(name, AnimatorControllerParameterType.Bool);
             foreach (var name in new[] { "Hit", "Reanimate From Back", "Reanimate From Front" }) animator.AddParameter(name, AnimatorControllerParameterType.Trigger);

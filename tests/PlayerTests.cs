@@ -10,12 +10,12 @@ namespace Game.Tests
         private Player P => Scene.Player;
 
         /// <summary>
-        /// An interactive object with a box collider on the interactive layer 8.
+        /// An interactive object with a box collider on the interactive layer.
         /// </summary>
         private static T Interactive<T>(Vector3 position, float size = 0.3f) where T : InteractiveObject
         {
             var obj = Example.Scene.Add<T>(typeof(T).Name, position);
-            obj.gameObject.layer = 8;
+            obj.gameObject.layer = LayerMask.NameToLayer("Interactive");
             obj.gameObject.AddComponent<BoxCollider>().size = Vector3.one * size;
             return obj;
         }

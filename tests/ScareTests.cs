@@ -4,21 +4,21 @@ using Game.Gameplay.AI;
 using UnityEngine;
 using Xunit;
 using static Example.Scene;
-using Type = Game.Gameplay.ScaryObject.EActivationType;
+using ActivationType = Game.Gameplay.ScaryObject.EActivationType;
 
 namespace Game.Tests
 {
     public class ScareTests : GameTest
     {
         // A scare at the position with an activation sound named after it, in range of the player within 3.
-        static T Scare<T>(string name, Vector3 position, Type type = Type.Immediate) where T : ScaryObject
+        static T Scare<T>(string name, Vector3 position, ActivationType type = ActivationType.Immediate) where T : ScaryObject
         {
             var scare = Set(Set(Add<T>(name, position), "m_ActivationType", type), "m_Range", new FloatRange { Max = 3f });
             return Set(scare, "m_ActivationSound", Clip(name));
         }
 
         // An interaction scare that remotely uses a plain interactive object.
-        static InteractionScaryObject Lever(string name, Vector3 position, Type type = Type.Immediate)
+        static InteractionScaryObject Lever(string name, Vector3 position, ActivationType type = ActivationType.Immediate)
         {
             return Set(Scare<InteractionScaryObject>(name, position, type), "m_Interaction", Add<InteractiveObject>("Lever", position));
         }
@@ -53,7 +53,7 @@ namespace Game.Tests
         [Fact]
         public void ScaryManager_TypeCooldownFromSettingsBlocksTheNextScareOfThatType()
         {
-            Start(setup: scene => Lever("often", new Vector3(0f, 0f, 2f), Type.Often));
+            Start(setup: scene => Lever("often", new Vector3(0f, 0f, 2f), ActivationType.Often));
 
             Engine.Run(15f);
             Assert.Equal(1, Fired("often"));
@@ -146,7 +146,7 @@ namespace Game.Tests
             AudioSource audio = null;
             Start(setup: scene =>
             {
-                var scare = Scare<SoundScaryObject>("sound", new Vector3(0f, 0f, 2f), Type.Rare);
+                var scare = Scare<SoundScaryObject>("sound", new Vector3(0f, 0f, 2f), ActivationType.Rare);
                 audio = scare.gameObject.AddComponent<AudioSource>();
                 Set(scare, "m_SoundData", new[]
                 {
